@@ -14,8 +14,12 @@ namespace Examples
             {
                 case "automapper": AutoMapperExample.Run(); return 0;
                 case "transport": TransportExample.Run(); return 0;
+                case "lon": LonExample.Run(); return 0;
+                case "commonserver": CommonServerExample.Run(); return 0;
+                case "cofnig": CofnigExample.Run(); return 0;
+                case "hubs": HubsExample.Run(); return 0;
                 default:
-                    Console.WriteLine("Подкоманды: automapper, transport");
+                    Console.WriteLine("Подкоманды: automapper, transport, commonserver, lon, cofnig, hubs");
                     return 1;
             }
         }

@@ -40,6 +40,23 @@ namespace WirelExCofnigLoader {
 
         private bool isCorrect;
 
+        /// <summary>
+        /// Reads the file into a new NetStruct image. The file is correct when it holds exactly
+        /// one image; any other size leaves the image zeroed.
+        /// </summary>
+        public unsafe CofnigLoader(string fileName, DevicesCollection devicesCollection)
+        {
+            this.fileName = fileName;
+            this.devicesCollection = devicesCollection;
+            itemBuilder = new StringBuilder();
+            resBuilder = new StringBuilder();
+            ByteArray = File.ReadAllBytes(fileName);
+            isCorrect = ByteArray.Length == sizeof(NetStruct);
+            byte[] image = isCorrect ? ByteArray : new byte[sizeof(NetStruct)];
+            PropsInMem = (NetStruct*)Module1.@new((uint)image.Length);
+            Marshal.Copy(image, 0, (IntPtr)PropsInMem, image.Length);
+        }
+
         private unsafe void Free()
         {
             // Both pointer tables are walked as 16 slots of 4 bytes, so the step and limit assume
@@ -356,9 +373,9 @@ namespace WirelExCofnigLoader {
                     ((TreeNode)expanderNode).Text = ((BaseCustomInfo)expander).TypeName;
                     expanderNode.LoadedData = expander.Param;
                     ((TreeNode)rootNode).Nodes.Add((TreeNode)expanderNode);
-                    // Only type 0 / sub-type 0 expanders get sensor child nodes. Every other
-                    // expander shows up without children.
-                    if (((DeviceCustomInfo)expander).Type == 0 && ((DeviceCustomInfo)expander).SubType == 0)
+                    // Only type 64 / sub-type 0 expanders (stored type 0) get sensor child nodes.
+                    // Every other expander shows up without children.
+                    if (((DeviceCustomInfo)expander).Type == 64 && ((DeviceCustomInfo)expander).SubType == 0)
                     {
                         List<BaseCustomInfo> sensors = GetSensors(expander.Id);
                         int j = 0;
@@ -433,9 +450,9 @@ namespace WirelExCofnigLoader {
                     // A resource is appended for every expander, and its id matches the item's
                     // fresh GUID so the two can be linked on import.
                     resBuilder.AppendFormat("<Resource id=\"{0}\">{1}</Resource>", idAttribute.Value, expander.Param);
-                    // Only type 0 / sub-type 0 expanders, with their sensors nested, are written
-                    // to the items list.
-                    if (((DeviceCustomInfo)expander).Type == 0 && ((DeviceCustomInfo)expander).SubType == 0)
+                    // Only type 64 / sub-type 0 expanders (stored type 0), with their sensors
+                    // nested, are written to the items list.
+                    if (((DeviceCustomInfo)expander).Type == 64 && ((DeviceCustomInfo)expander).SubType == 0)
                     {
                         List<BaseCustomInfo> sensors = GetSensors(expander.Id);
                         int j = 0;
@@ -685,14 +702,15 @@ namespace WirelExCofnigLoader {
                         // reads byte 74336 + 128 + 5.
                         byte subType = *(sensNum + (expSensBase + propsInMem) + 74336);
                         // Type 0 is looked up as an error description, which matches how Save
-                        // picks the icon. The returned description is not used here.
+                        // picks the icon. Its name is the type written into the sensor's Param.
+                        DeviceDescription deviceDescription;
                         if (type == 0)
                         {
-                            devicesCollection.GetErrorDeviceDescription(0, (int)subType);
+                            deviceDescription = devicesCollection.GetErrorDeviceDescription(0, (int)subType);
                         }
                         else
                         {
-                            devicesCollection.GetDeviceDescription((int)type, (int)subType);
+                            deviceDescription = devicesCollection.GetDeviceDescription((int)type, (int)subType);
                         }
                         // Names sit in 32-byte slots, 64 per expander. Slot 0 of each expander's
                         // 2048-byte block holds the expander name that GetExpanders reads, and
@@ -708,6 +726,7 @@ namespace WirelExCofnigLoader {
                         info.SensAddr = *(int*)(propsInMem + sensOffset + expOffset) & 0x3F;
                         info.NeedRadioProgramming = *(int*)(propsInMem + sensOffset + expOffset) >>> 8 & 1;
                         info.LocalPartition = (*(int*)(propsInMem + sensOffset + expOffset) >>> 14 & 0xF) + 1;
+                        info.Param = SensorToString(index, sensNum, deviceDescription.Name);
                         // Byte 0 packs the type into the low 5 bits and the sub-type into the top
                         // 3. The sub-type is cut to a byte after the shift, so only its low 3 bits
                         // survive; for example type 3 with sub-type 2 gives 3 | 64 = 67.

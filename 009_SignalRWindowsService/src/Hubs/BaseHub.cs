@@ -12,13 +12,12 @@ using Core.SApi;
 using Engine;
 using Core.AnalogsGroup;
 using Core.Managment;
-using Argus.Communication;
 
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using Microsoft.AspNet.SignalR.Hosting;
 
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Types;
 
 using SignalRWindowsService.Common;
 
