@@ -12,7 +12,7 @@ namespace Examples
     /// <summary>
     /// 009: часть хоста SignalR для хабов: хаб на каждый вызов, вход, каждый запрос GeoDataHub и вызовы клиентов.
     /// </summary>
-    internal static class HubsExample
+    internal static partial class HubsExample
     {
         private static readonly HostConnectionContext clients = new HostConnectionContext();
 
@@ -58,6 +58,8 @@ namespace Examples
             Call(id, "LogOut", hub => hub.LogOut(id), true);
             Call(id, "GetServerTime после выхода", hub => hub.GetServerTime(id), false);
             Call(id, "OnDisconnected", hub => hub.OnDisconnected().Status, false);
+            RunAnalog();
+            RunConfigurator();
         }
 
         /// <summary>

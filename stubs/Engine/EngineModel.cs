@@ -1,5 +1,6 @@
 // Замена ядра системы безопасности: модель одной системы в памяти, загружается из XML-файла.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -16,8 +17,8 @@ namespace Engine
     /// </summary>
     public partial class EngineModel
     {
-        private readonly Dictionary<Guid, CustomTreeNode> nodes = new Dictionary<Guid, CustomTreeNode>();
-        private readonly Dictionary<CustomTreeNode, XElement> sources = new Dictionary<CustomTreeNode, XElement>();
+        private readonly ConcurrentDictionary<Guid, CustomTreeNode> nodes = new ConcurrentDictionary<Guid, CustomTreeNode>();
+        private readonly ConcurrentDictionary<CustomTreeNode, XElement> sources = new ConcurrentDictionary<CustomTreeNode, XElement>();
 
         public List<SystemTreeNode> Systems { get; } = new List<SystemTreeNode>();
 
@@ -113,8 +114,8 @@ namespace Engine
             node.State = (string)element.Attribute("state");
             node.Info.Name = node.CustomName;
             node.Info.Number = (int?)element.Attribute("number") ?? 0;
-            nodes.Add(node.Guid, node);
-            sources.Add(node, element);
+            sources[node] = element;
+            nodes[node.Guid] = node;
             parent?.Nodes.Add(node);
 
             var geodata = element.Element("Geodata");
@@ -145,7 +146,9 @@ namespace Engine
                 case "System": return new SystemTreeNode { Info = new BaseCustomInfo() };
                 case "Segment": return new SegmentTreeNode { Info = new BaseCustomInfo() };
                 case "UserGroup": return new SYSUserGroupTreeNode { Info = new HWUserGroup() };
+                case "SegmentUserGroup": return new HWUserGroupTreeNode { Info = new HWUserGroup() };
                 case "PartitionGroup": return new GlobalPartitionGroupTreeNode { Info = new BaseCustomInfo() };
+                case "AnalogSensor": return CreateAnalogSensor(element);
                 case "User":
                     var userNode = new HWUserTreeNode();
                     userNode.Info = new HWUser

@@ -10,13 +10,12 @@ using log4net;
 using Core;
 using Core.Managment;
 using Engine;
-using Argus.Communication;
 
 using Microsoft.AspNet.SignalR;
 
 using SignalRWindowsService.Common;
 using SignalRWindowsService.AnalogValues;
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Types;
 
 namespace SignalRWindowsService.Hubs
 {

@@ -81,9 +81,9 @@ namespace SignalRWindowsService.LoggerCommon
             var appenders = GetAppenders();
             foreach (IAppender appender in appenders)
             {
-                if (appender is ListViewAppender)
+                if (appender is ListViewAppender other && other.m_pLVW != lvw)
                 {
-                    ((ListViewAppender)appender).SetListView(lvw);
+                    other.SetListView(lvw);
                 }
             }
 
