@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using Microsoft.AspNet.SignalR;
-using Microsoft.AspNet.SignalR.Hubs;
 using SignalRWindowsService.Hubs;
 using Telvanor.StreletzIntegral.Api.Types;
 
@@ -26,18 +23,7 @@ namespace Examples
             CallAnalog("av-2", "GetIntialAnalogValues (механик)", hub => hub.GetIntialAnalogValues("av-2"), true);
         }
 
-        private static void CallAnalog(string connectionId, string title, Func<AnalogValuesHub, object> call, bool clientCalled)
-        {
-            var before = clients.Calls.Length;
-            object result;
-            using (var hub = new AnalogValuesHub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = clients })
-                result = call(hub);
-            if (clientCalled)
-                clients.WaitForCalls(before + 1, 2000);
-
-            Console.WriteLine("[{0}] AnalogValuesHub.{1}: {2}", connectionId, title, Describe(result));
-            foreach (var c in clients.Calls.Skip(before))
-                Console.WriteLine("    клиент {0}.{1}({2})", c.Target, c.Method, string.Join(", ", c.Arguments.Select(Describe)));
-        }
+        private static object CallAnalog(string connectionId, string title, Func<AnalogValuesHub, object> call, bool clientCalled) =>
+            CallHub(connectionId, title, call, clientCalled);
     }
 }

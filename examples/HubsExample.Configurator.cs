@@ -81,19 +81,7 @@ namespace Examples
             Console.WriteLine("    модель ядра сохранена: {0}, {1} байт", Path.GetFileName(saved), File.Exists(saved) ? new FileInfo(saved).Length : 0);
         }
 
-        private static T CallConfigurator<T>(string connectionId, string title, Func<ConfiguratorHub, T> call, bool clientCalled)
-        {
-            var before = clients.Calls.Length;
-            T result;
-            using (var hub = new ConfiguratorHub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = clients })
-                result = call(hub);
-            if (clientCalled)
-                clients.WaitForCalls(before + 1, 2000);
-
-            Console.WriteLine("[{0}] ConfiguratorHub.{1}: {2}", connectionId, title, Describe(result));
-            foreach (var c in clients.Calls.Skip(before))
-                Console.WriteLine("    клиент {0}.{1}({2})", c.Target, c.Method, string.Join(", ", c.Arguments.Select(Describe)));
-            return result;
-        }
+        private static T CallConfigurator<T>(string connectionId, string title, Func<ConfiguratorHub, T> call, bool clientCalled) =>
+            CallHub(connectionId, title, call, clientCalled);
     }
 }

@@ -62,21 +62,25 @@ namespace Examples
             RunConfigurator();
         }
 
+        private static object Call(string connectionId, string title, Func<GeoDataHub, object> call, bool clientCalled) =>
+            CallHub(connectionId, title, call, clientCalled);
+
         /// <summary>
         /// Как хост SignalR: новый хаб на вызов с контекстом соединения; печатает ответ и вызовы клиентов.
         /// </summary>
-        private static void Call(string connectionId, string title, Func<GeoDataHub, object> call, bool clientCalled)
+        private static T CallHub<THub, T>(string connectionId, string title, Func<THub, T> call, bool clientCalled) where THub : Hub, new()
         {
             var before = clients.Calls.Length;
-            object result;
-            using (var hub = new GeoDataHub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = clients })
+            T result;
+            using (var hub = new THub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = clients })
                 result = call(hub);
             if (clientCalled)
                 clients.WaitForCalls(before + 1, 2000);
 
-            Console.WriteLine("[{0}] {1}: {2}", connectionId, title, Describe(result));
+            Console.WriteLine("[{0}] {1}.{2}: {3}", connectionId, typeof(THub).Name, title, Describe(result));
             foreach (var c in clients.Calls.Skip(before))
                 Console.WriteLine("    клиент {0}.{1}({2})", c.Target, c.Method, string.Join(", ", c.Arguments.Select(Describe)));
+            return result;
         }
 
         private static string Describe(object value)

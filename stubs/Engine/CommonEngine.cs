@@ -16,8 +16,6 @@ namespace Engine
         /// </summary>
         public event EventHandler Tick;
 
-        public bool IsStarted => timer != null;
-
         /// <summary>
         /// Запускает периодическую работу с периодом periodMs; повторный вызов ничего не меняет.
         /// </summary>

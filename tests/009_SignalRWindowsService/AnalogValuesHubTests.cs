@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.AspNet.SignalR;
-using Microsoft.AspNet.SignalR.Hubs;
 using SignalRWindowsService.AnalogValues;
 using SignalRWindowsService.Hubs;
 using Telvanor.StreletzIntegral.Api.Types;
@@ -16,18 +14,7 @@ namespace Tests.SignalRWindowsServiceTests
     /// </summary>
     public class AnalogValuesHubTests
     {
-        private static T Av<T>(string connectionId, Func<AnalogValuesHub, T> call)
-        {
-            using (var hub = new AnalogValuesHub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = Clients })
-                return call(hub);
-        }
-
-        private static string AvSignIn(string login)
-        {
-            var id = Guid.NewGuid().ToString();
-            Av(id, hub => hub.AuthenticateAndGetClientData(new Credentials { UserLogin = login, UserPassword = login + "1" }));
-            return id;
-        }
+        private static T Av<T>(string connectionId, Func<AnalogValuesHub, T> call) => Call(connectionId, call);
 
         [Fact]
         public void Heartbeat_IsSentToAllClients()
@@ -61,14 +48,14 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void GetServerTimeAndGetIntialAnalogValues_SignedInUser_GetOnlyAllowedSensors()
         {
-            var id = AvSignIn("operator");
+            var id = SignIn<AnalogValuesHub>();
 
             Assert.NotNull(Av(id, hub => hub.GetServerTime(id)));
             var values = Av(id, hub => hub.GetIntialAnalogValues(id));
             Assert.Equal("Датчик склада", values.Single().AvInfo.Description);
             Assert.Equal(61, values.Single().Values.Analog2);
             Assert.Same(values, ClientCall(id, "getIntialAnalogValueModels").Arguments[0]);
-            var mechanic = AvSignIn("mechanic");
+            var mechanic = SignIn<AnalogValuesHub>("mechanic", "mechanic1");
             Assert.Empty(Av(mechanic, hub => hub.GetIntialAnalogValues(mechanic)));
         }
 

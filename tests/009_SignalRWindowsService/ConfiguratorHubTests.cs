@@ -41,18 +41,7 @@ namespace Tests.SignalRWindowsServiceTests
 
         private static EngineModel Model => ApplicationManager.Instance.Model;
 
-        private static T Cfg<T>(string connectionId, Func<ConfiguratorHub, T> call)
-        {
-            using (var hub = new ConfiguratorHub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = Clients })
-                return call(hub);
-        }
-
-        private static string CfgSignIn()
-        {
-            var id = Guid.NewGuid().ToString();
-            Cfg(id, hub => hub.AuthenticateAndGetClientData(new Credentials { UserLogin = "operator", UserPassword = "operator1" }));
-            return id;
-        }
+        private static T Cfg<T>(string connectionId, Func<ConfiguratorHub, T> call) => Call(connectionId, call);
 
         private static Guid Added(ApiAddCommandResult result)
         {
@@ -91,7 +80,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void ConfigurationTypesAndXml_ComeFromTheModelWithoutPasswords()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
 
             Assert.Equal(new[] { 1, 2 }, Cfg(id, hub => hub.GetConfigurationTypes(id)).Select(k => k.Key));
             var xml = XDocument.Parse(Cfg(id, hub => hub.GetXmlConfiguration(id)));
@@ -102,7 +91,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void Users_AreListedBySystemAndSegmentGroups()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
 
             Assert.Contains(Cfg(id, hub => hub.GetSysUserGroups(id)), g => g.ObjectGuid == Guards && g.Number == 2 && g.Description == "Охрана");
             Assert.Equal("Оператор", Cfg(id, hub => hub.GetSysUsers(id, Guards)).Single().Description);
@@ -113,7 +102,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void SystemObjects_AreListedBySegment()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
 
             Assert.Equal("Сегмент 1|Сегмент 2", Names(Cfg(id, hub => hub.GetSegments(id))));
             Assert.Equal("Раздел 1. Склад|Раздел 2. Офис", Names(Cfg(id, hub => hub.GetPartitions(id, Segment1))));
@@ -125,7 +114,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void User_IsAddedUpdatedMovedAndDeletedInTheModel()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
             var from = AddSysGroup(id, "Тест откуда");
             var to = AddSysGroup(id, "Тест куда");
 
@@ -145,7 +134,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void Groups_AreAddedUpdatedWithDescriptionCutTo16AndDeleted()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
             var systemGroup = AddSysGroup(id, "Тест система");
             var segmentGroup = Added(Cfg(id, hub => hub.AddSegmentGroup(id, Token, Segment1, new UserGroupInfo { Description = "Тест сегмент" })));
             Assert.IsType<SYSUserGroupTreeNode>(Model.Find(systemGroup));
@@ -164,7 +153,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void Commands_AreRefusedForRootUsersAndGroupsOtherGroupKindTakenNumberAndForbiddenCommand()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
             var group = AddSysGroup(id, "Тест отказы");
             var user = Added(Cfg(id, hub => hub.AddUser(id, Token, group, new UserInfo { Number = -1, Description = "Тест" })));
 
@@ -189,7 +178,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void ApplySystem_KeepsSystemBusyUntilAppliedAndSendsResultToClients()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
             var hubClients = (HostConnectionContext)GlobalHost.ConnectionManager.GetHubContext<ConfiguratorHub>().Clients;
 
             Monitor.Enter(Model.SyncRoot);
@@ -215,7 +204,7 @@ namespace Tests.SignalRWindowsServiceTests
         [Fact]
         public void SaveSystem_WritesTheModelToTheDatabaseFile()
         {
-            var id = CfgSignIn();
+            var id = SignIn<ConfiguratorHub>();
             var file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ApplicationManager).Assembly.CodeBase).LocalPath), "database.xml");
             File.Delete(file);
             Assert.True(SpinWait.SpinUntil(() => Code(Cfg(id, hub => hub.DeleteUser(id, Token, Guid.Empty))) != SystemBusy, 5000));

@@ -15,19 +15,23 @@ namespace Tests.SignalRWindowsServiceTests
     {
         public static readonly HostConnectionContext Clients = new HostConnectionContext();
 
-        public static T Call<T>(string connectionId, Func<GeoDataHub, T> call)
+        public static T Call<T>(string connectionId, Func<GeoDataHub, T> call) => Call<GeoDataHub, T>(connectionId, call);
+
+        public static T Call<THub, T>(string connectionId, Func<THub, T> call) where THub : Hub, new()
         {
-            using (var hub = new GeoDataHub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = Clients })
+            using (var hub = new THub { Context = new HubCallerContext(new HostRequest(), connectionId), Clients = Clients })
                 return call(hub);
         }
 
         /// <summary>
         /// Новое соединение, вошедшее под login.
         /// </summary>
-        public static string SignIn(string login = "operator", string password = "operator1")
+        public static string SignIn(string login = "operator", string password = "operator1") => SignIn<GeoDataHub>(login, password);
+
+        public static string SignIn<THub>(string login = "operator", string password = "operator1") where THub : BaseHub, new()
         {
             var id = Guid.NewGuid().ToString();
-            Call(id, hub => hub.AuthenticateAndGetClientData(new Credentials { UserLogin = login, UserPassword = password }));
+            Call<THub, object>(id, hub => hub.AuthenticateAndGetClientData(new Credentials { UserLogin = login, UserPassword = password }));
             return id;
         }
 
