@@ -57,7 +57,7 @@ namespace Examples
 
             Call(id, "LogOut", hub => hub.LogOut(id), true);
             Call(id, "GetServerTime после выхода", hub => hub.GetServerTime(id), false);
-            Call(id, "OnDisconnected", hub => hub.OnDisconnected().Status, false);
+            Call(id, "OnDisconnected", hub => hub.OnDisconnected(true).Status, false);
             RunAnalog();
             RunConfigurator();
         }

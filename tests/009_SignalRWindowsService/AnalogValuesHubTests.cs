@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SignalRWindowsService.AnalogValues;
+using SignalRWindowsService.Common;
 using SignalRWindowsService.Hubs;
 using Telvanor.StreletzIntegral.Api.Types;
 using Xunit;
@@ -27,9 +28,11 @@ namespace Tests.SignalRWindowsServiceTests
         }
 
         [Fact]
-        public void MonitoringFor_ReturnsCurrentValuesOfAllSensors()
+        public void MonitoringFor_ReturnsCurrentValuesOfSensorsAllowedToConnection()
         {
-            var values = ((IEnumerable<object>)Av("av-monitoring", hub => hub.MonitoringFor())).ToArray();
+            var id = Guid.NewGuid().ToString();
+            CommonStorage.AddConIdAllowedObjectGuidsList(id, new List<Guid> { new Guid("00000000-0000-0000-0000-000000000071"), new Guid("00000000-0000-0000-0000-000000000073") });
+            var values = ((IEnumerable<object>)Av(id, hub => hub.MonitoringFor())).ToArray();
             object Get(object value, string field) => value.GetType().GetProperty(field).GetValue(value);
             object Of(string sensor, string field) => Get(values.Single(v => (string)Get(v, "Sensor") == sensor), field);
 
@@ -43,6 +46,9 @@ namespace Tests.SignalRWindowsServiceTests
             Assert.Null(Of("Датчик офиса", "Analog4"));
             Assert.Equal("Контроллер 1", Of("Датчик склада", "Parent"));
             Assert.Equal(true, Of("Датчик склада", "Actuality"));
+            var operatorId = SignIn<AnalogValuesHub>();
+            Assert.Equal("Датчик склада", Get(((IEnumerable<object>)Av(operatorId, hub => hub.MonitoringFor())).Single(), "Sensor"));
+            Assert.Empty((IEnumerable<object>)Av("av-monitoring", hub => hub.MonitoringFor()));
         }
 
         [Fact]

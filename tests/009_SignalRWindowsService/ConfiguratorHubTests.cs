@@ -202,15 +202,19 @@ namespace Tests.SignalRWindowsServiceTests
         }
 
         [Fact]
-        public void SaveSystem_WritesTheModelToTheDatabaseFile()
+        public void SaveSystem_WaitsForRunningCommandAndWritesTheModelToTheDatabaseFile()
         {
             var id = SignIn<ConfiguratorHub>();
             var file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ApplicationManager).Assembly.CodeBase).LocalPath), "database.xml");
             File.Delete(file);
             Assert.True(SpinWait.SpinUntil(() => Code(Cfg(id, hub => hub.DeleteUser(id, Token, Guid.Empty))) != SystemBusy, 5000));
 
-            Cfg(id, hub => hub.SaveSystem(id, Token));
+            var held = new ManualResetEventSlim();
+            var holder = System.Threading.Tasks.Task.Run(() => { lock (Model.SyncRoot) { held.Set(); Thread.Sleep(300); } });
+            held.Wait();
 
+            Assert.True(Cfg(id, hub => hub.SaveSystem(id, Token)));
+            holder.Wait();
             Assert.True(SpinWait.SpinUntil(() =>
             {
                 try { return XDocument.Load(file).Descendants("User").Any(e => (string)e.Attribute("login") == "operator"); }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Engine;
 using Telvanor.StreletzIntegral.Api.Types;
 using Xunit;
 using static Tests.SignalRWindowsServiceTests.HubHost;
@@ -49,6 +50,29 @@ namespace Tests.SignalRWindowsServiceTests
 
             Assert.Equal(GetEventsErrorCodes.None, pack.ErrorCode);
             Assert.Equal(new long[] { 3002, 3003, 3004, 3005, 3007 }, Indexes(pack));
+        }
+
+        [Fact]
+        public void GetEventsFromDateTime_MoreThanMaximum_AnswersTooMuchRequestedWithFirstEvents()
+        {
+            var id = SignIn();
+            var events = ApplicationManager.Instance.Model.Events;
+            var last = events.Single(e => e.Index == 3007);
+            var added = Enumerable.Range(1, 2049).Select(i => new EngineEvent { Index = 4000 + i, Time = last.Time, NodeGuid = last.NodeGuid, NodeIndex = last.NodeIndex }).ToList();
+            events.AddRange(added);
+            try
+            {
+                var pack = Call(id, hub => hub.GetEventsFromDateTime(id, DateTime.Now.AddDays(-1)));
+
+                Assert.Equal(GetEventsErrorCodes.TooMuchRequested, pack.ErrorCode);
+                Assert.Equal(2051, pack.EventsCount);
+                Assert.Equal(new long[] { 3005, 3007, 4001 }, Indexes(pack).Take(3));
+                Assert.Equal(2048, pack.Events.Count);
+            }
+            finally
+            {
+                events.RemoveAll(added.Contains);
+            }
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using Core.Managment;
+using Engine;
 using SignalRWindowsService.Common;
 using Telvanor.StreletzIntegral.Api.Types;
 using Xunit;
@@ -44,7 +46,26 @@ namespace Tests.SignalRWindowsServiceTests
         }
 
         [Fact]
-        public void LogOut_ForgetsTheConnection()
+        public void AuthenticateAndGetClientData_CyrillicPassword_OnlyThatPasswordSignsIn()
+        {
+            var user = (HWUser)ApplicationManager.Instance.Model.Find(new Guid("00000000-0000-0000-0000-000000000091")).Info;
+            user.Login = "администратор";
+            user.WebPassword = "9b2cb4ad4f687385b58e3a276bcca1d4f6e258da"; // SHA1 от UTF-8 "пароль1"
+            try
+            {
+                Assert.Equal("администратор", Call(Guid.NewGuid().ToString(), hub => hub.AuthenticateAndGetClientData(
+                    new Credentials { UserLogin = "администратор", UserPassword = "пароль1" })).UserName);
+                Assert.Null(Call(Guid.NewGuid().ToString(), hub => hub.AuthenticateAndGetClientData(
+                    new Credentials { UserLogin = "администратор", UserPassword = "секрет1" })).UserName);
+            }
+            finally
+            {
+                user.Login = user.WebPassword = null;
+            }
+        }
+
+        [Fact]
+        public void LogOutOrDisconnect_ForgetsTheConnection()
         {
             var id = SignIn();
 
@@ -53,6 +74,10 @@ namespace Tests.SignalRWindowsServiceTests
             Assert.Equal(true, ClientCall(id, "getLogoutResult").Arguments[0]);
             Assert.Null(Call(id, hub => hub.GetServerTime(id)));
             Assert.Empty(CommonStorage.GetAllowedObjectGuidsList(id));
+
+            var disconnected = SignIn();
+            Call(disconnected, hub => hub.OnDisconnected(true));
+            Assert.False(CommonStorage.IsAutheniticatedForEvents(disconnected));
         }
 
         [Fact]

@@ -48,7 +48,14 @@ namespace SignalRWindowsService.Common
         /// </summary>
         public void OnReceiveCommandCallbacks(Telvanor.StreletzIntegral.Api.Types.CommadResults.ApiCommandTokenResult[] results)
         {
-            Microsoft.AspNet.SignalR.GlobalHost.ConnectionManager.GetHubContext<Hubs.ConfiguratorHub>().Clients.All.onReceiveCommandCallbacks(results);
+            try
+            {
+                Microsoft.AspNet.SignalR.GlobalHost.ConnectionManager.GetHubContext<Hubs.ConfiguratorHub>().Clients.All.onReceiveCommandCallbacks(results);
+            }
+            catch (Exception ex)
+            {
+                log.Error("Не удалось передать клиентам результаты команд", ex);
+            }
         }
     }
 }

@@ -490,7 +490,7 @@ namespace SignalRWindowsService.HubProxies
                 return resultValue;
             }
 
-            Guid systemGuid = systems.First().Return(node => node.Guid, Guid.Empty);
+            Guid systemGuid = systems.FirstOrDefault().Return(node => node.Guid, Guid.Empty);
             if (systemGuid.Equals(Guid.Empty))
             {
                 log.Error("ConfiguratorHub.AddSysUserGroup(): Не удалось определить Guid Системы.");
@@ -649,7 +649,7 @@ namespace SignalRWindowsService.HubProxies
                 return resultValue;
             }
 
-            userGroupInfo.Description = new string(userGroupInfo.Description.Take(16).ToArray());
+            userGroupInfo.Description = new string((userGroupInfo.Description ?? string.Empty).Take(16).ToArray());
 
             try
             {
@@ -984,6 +984,19 @@ namespace SignalRWindowsService.HubProxies
                         }
                     });
                 }
+                catch (Exception e)
+                {
+                    log.Error("ConfiguratorHub.ApplySystem(): ", e);
+                    ApplicationInitializer.Instance.OnReceiveCommandCallbacks(new[]
+                    {
+                        new ApiCommandTokenResult
+                        {
+                            CommandGuid = applySystemCommandGuid,
+                            CommandToken = commandToken,
+                            Result = CommandResultEnum.Error
+                        }
+                    });
+                }
                 finally
                 {
                     inApplay = false;
@@ -1012,6 +1025,7 @@ namespace SignalRWindowsService.HubProxies
             var wr = false;
             Action<bool> getResult = (result) => { wr = result; };
             SaveInhibitor.ExecuteAction(getResult);
+            saveMre.WaitOne();
             waitReason = wr;
         }
 
@@ -1064,7 +1078,7 @@ namespace SignalRWindowsService.HubProxies
                 applayInhibitor.SafeDispose();
                 saveInhibitor.SafeDispose();
             }
-            dispoed = false;
+            dispoed = true;
         }
 
         public void Dispose()

@@ -28,7 +28,8 @@ namespace SignalRWindowsService.Hubs
 
         public object MonitoringFor()
         {
-            var analogValuesModels = AnalogValuesEngine.AnalogValuesDataArr.Select(avd =>
+            var allowedGuids = CommonStorage.GetAllowedObjectGuidsList(Context.ConnectionId);
+            var analogValuesModels = AnalogValuesEngine.AnalogValuesDataArr.Where(avd => allowedGuids.Contains(avd.SensorGuid)).Select(avd =>
             new
             {
                 avd.Segment,

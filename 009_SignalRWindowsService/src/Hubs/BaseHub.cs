@@ -39,10 +39,10 @@ namespace SignalRWindowsService.Hubs
             requestNameValueCollection = await Context.Request.ReadForm();
         }
 
-        public virtual Task OnDisconnected()
+        public override Task OnDisconnected(bool stopCalled)
         {
             CommonStorage.ClearConection(Context.ConnectionId);
-            return base.OnDisconnected(true);
+            return base.OnDisconnected(stopCalled);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace SignalRWindowsService.Hubs
         {
             SHA1 sha1 = SHA1.Create();
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            UTF8Encoding encoding = new UTF8Encoding();
 
             byte[] bytes = encoding.GetBytes(value ?? "");
 

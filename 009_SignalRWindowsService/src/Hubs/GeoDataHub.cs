@@ -613,7 +613,7 @@ namespace SignalRWindowsService.Hubs
                     from = minDateTimeDefault;
                 
                 // Необходимо в функцию передавать список int[] nodeIndexs - ID в БД
-                var events = dataController.GetEvents(from, nodeIndexs: nodeIndexs, limit: maxEventsRequest).
+                var events = dataController.GetEvents(from, nodeIndexs: nodeIndexs).
                     Select(EventPanel.EventsPanel.EventInfoBy).
                     Where(info => (info != null))
                     .ToList();
