@@ -735,9 +735,9 @@ namespace CreateCertificateWizard
                 }
             }
 
-            // The DER key is PKCS#8 PrivateKeyInfo without a password. The child step reads this
-            // form directly.
-            byte[] privateKeyToByteArray = (PrivateKeyInfoFactory.CreatePrivateKeyInfo(privateKey)).ToAsn1Object().GetDerEncoded();
+            // Ключ DER - PKCS#8 EncryptedPrivateKeyInfo (PBES2, AES-256-CBC), зашифрованный тем же
+            // паролем корневого сертификата, что и ключ PEM и PFX.
+            byte[] privateKeyToByteArray = EncryptedPrivateKeyInfoFactory.CreateEncryptedPrivateKeyInfo(Org.BouncyCastle.Asn1.Nist.NistObjectIdentifiers.IdAes256Cbc, PkcsObjectIdentifiers.IdHmacWithSha256, pass, SecureRandom.GetNextBytes(random, 16), 2048, random, privateKey).GetDerEncoded();
             FileStream fileStreamPriavetKey = null;
             try
             {
@@ -1048,10 +1048,11 @@ namespace CreateCertificateWizard
                     Int32.TryParse(length, out int_lenth);
 
                    
-                    // A DER key is read as unencrypted PKCS#8 PrivateKeyInfo holding an RSA key,
-                    // the same form the root DER key is written in. No password is used on this
-                    // path.
-                    var traditionalKey = Org.BouncyCastle.Asn1.Pkcs.PrivateKeyInfo.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, sera)));
+                    // Ключ DER - PKCS#8 с ключом RSA: зашифрованный паролем корневого сертификата
+                    // (EncryptedPrivateKeyInfo, так пишется ключ DER корневого) или без пароля
+                    // (PrivateKeyInfo, начинается с номера версии).
+                    var keyObject = Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, sera));
+                    var traditionalKey = Asn1Sequence.GetInstance(keyObject)[0] is DerInteger ? Org.BouncyCastle.Asn1.Pkcs.PrivateKeyInfo.GetInstance(keyObject) : PrivateKeyInfoFactory.CreatePrivateKeyInfo(TxtRootCertificatePassword.Password.ToCharArray(), EncryptedPrivateKeyInfo.GetInstance(keyObject));
                     var bag = RsaPrivateKeyStructure.GetInstance(traditionalKey.ParsePrivateKey());
                     origin_privateKey = new RsaPrivateCrtKeyParameters(
                         bag.Modulus,
