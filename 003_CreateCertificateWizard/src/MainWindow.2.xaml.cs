@@ -813,6 +813,11 @@ namespace CreateCertificateWizard
             // earlier failure leaves the old settings in place.
             CertificateCreatorConfiguration.SetNodeValue(CertificateNumberConst, CertificateNumberStr);
             CertificateCreatorConfiguration.SetNodeValue(RootCertificateFileConst, RootCertificateFile);
+            // Новый корневой заменяет импортированный ранее: дочерние подписываются новым, а
+            // импортированный больше не предлагается при запуске.
+            IsRootCertificateImported = false;
+            CertificateCreatorConfiguration.SetNodeValue(IsRootCertificateImportedConst, "false");
+            CertificateCreatorConfiguration.SetNodeValue(ImportedRootCertificateFileConst, null);
 
             TxtPassword.Password = String.Empty;
             TxtPasswordConfirm.Password = String.Empty;
