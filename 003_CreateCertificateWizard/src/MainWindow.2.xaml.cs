@@ -993,9 +993,9 @@ namespace CreateCertificateWizard
                 }
                 // The root public key feeds the authority key identifier further down.
                 root_publicKey = origin_cert.GetPublicKey();
-                // The child's issuer is copied from the root's IssuerDN rather than its SubjectDN.
-                // For a self-signed root created here the two are the same value.
-                v3CertGen.SetIssuerDN(origin_cert.IssuerDN);
+                // Издатель дочернего - субъект подписывающего сертификата (и для импортированного
+                // промежуточного, у которого издатель другой).
+                v3CertGen.SetIssuerDN(origin_cert.SubjectDN);
             }
             catch (Exception ex)
             {
