@@ -712,7 +712,7 @@ namespace CreateCertificateWizard
             FileStream fileStream = null;
             try
             {
-                fileStream = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".der"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fileStream = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".der"), FileMode.Create, FileAccess.ReadWrite);
                 fileStream.Write(certificateToByteArray, 0, certificateToByteArray.Length);
                 fileStream.Flush(true);
             }
@@ -741,7 +741,7 @@ namespace CreateCertificateWizard
             FileStream fileStreamPriavetKey = null;
             try
             {
-                fileStreamPriavetKey = new FileStream(Path.Combine(WorkingDirectory, RootCertPrivatKeyNamePrefix + @"_"+ CertificateNumberStr + ".der"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fileStreamPriavetKey = new FileStream(Path.Combine(WorkingDirectory, RootCertPrivatKeyNamePrefix + @"_"+ CertificateNumberStr + ".der"), FileMode.Create, FileAccess.ReadWrite);
                 fileStreamPriavetKey.Write(privateKeyToByteArray, 0, privateKeyToByteArray.Length);
                 fileStreamPriavetKey.Flush(true);
             }
@@ -776,7 +776,7 @@ namespace CreateCertificateWizard
 
             try
             {
-                fileStreamPfx = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".pfx"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fileStreamPfx = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".pfx"), FileMode.Create, FileAccess.ReadWrite);
                 // The PFX uses the same password as the PEM key.
                 store.Save(fileStreamPfx, pass, new SecureRandom());
             }
@@ -1189,7 +1189,7 @@ namespace CreateCertificateWizard
             FileStream fs = null;
             try
             {
-                fs = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".der"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fs = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".der"), FileMode.Create, FileAccess.ReadWrite);
                 fs.Write(aaf, 0, aaf.Length);
             }
             catch (Exception ex)
@@ -1224,7 +1224,7 @@ namespace CreateCertificateWizard
 
             try
             {
-                fileStreamPfx = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".pfx"), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fileStreamPfx = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".pfx"), FileMode.Create, FileAccess.ReadWrite);
                 // The PFX is protected with the child password, not the root password.
                 store.Save(fileStreamPfx, pass, new SecureRandom());
             }
