@@ -1439,6 +1439,9 @@ namespace CreateCertificateWizard
                     CertificateCreatorConfiguration.SetNodeValue(IsRootCertificateImportedConst, "true");
                     CertificateCreatorConfiguration.SetNodeValue(ImportedRootCertificateFileConst, this.ImportedRootCertificateFile);
                     CertificateCreatorConfiguration.SetNodeValue(ImportedRootCertificatePrivateKeyFileConst, this.ImportedRootCertificatePrivateKeyFile);
+                    // Импортированный корневой заменяет созданный ранее, и тот больше не предлагается
+                    // при запуске.
+                    CertificateCreatorConfiguration.SetNodeValue(RootCertificateFileConst, null);
 
                     Page3.CanSelectNextPage = true;
                 }
