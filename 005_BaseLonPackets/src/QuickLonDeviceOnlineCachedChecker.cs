@@ -44,6 +44,10 @@ namespace BaseLonPackets
         /// Time of the last failed read; null means the segment controller is treated as reachable.
         /// </summary>
         private DateTime? ksgOffline;
+        /// <summary>
+        /// Защищает проверку со сбросом и запись ksgOffline при вызовах из нескольких потоков.
+        /// </summary>
+        private readonly object ksgOfflineLock = new object();
 
         /// <exception cref="ArgumentNullException"><paramref name="lonAdapter"/> is null.</exception>
         public QuickLonDeviceOnlineCachedChecker(IAdapter lonAdapter)
@@ -68,10 +72,13 @@ namespace BaseLonPackets
 
             // The silence period has run out, so checks resume; the next read that fails starts it
             // again.
-            if (ksgOffline.HasValue && DateTime.Now - ksgOffline.Value > TimeSpan.FromSeconds(SilencePeriod))
+            lock (ksgOfflineLock)
             {
-                ksgOffline = null;
-                log.DebugFormat("Возобновление проверок устройств.");
+                if (ksgOffline.HasValue && DateTime.Now - ksgOffline.Value > TimeSpan.FromSeconds(SilencePeriod))
+                {
+                    ksgOffline = null;
+                    log.DebugFormat("Возобновление проверок устройств.");
+                }
             }
 
             // Node 1 is the segment controller itself, so its state is simply whether reads are
@@ -137,7 +144,10 @@ namespace BaseLonPackets
             {
                 // Starts the silence period; the exception is still rethrown so this caller sees
                 // the failure.
-                ksgOffline = DateTime.Now;
+                lock (ksgOfflineLock)
+                {
+                    ksgOffline = DateTime.Now;
+                }
                 log.DebugFormat("КСГ не на связи, останавливаем все проверки на {0}с", SilencePeriod);
 
                 throw;
@@ -225,6 +235,13 @@ namespace BaseLonPackets
         private void Initialize(IAddres ksgAddress)
         {
             var segmentController = GetSegmentControllerDescription(ksgAddress);
+            // Нет ответа или ответ не из одного байта — ошибка чтения: флаг остаётся false,
+            // и следующая проверка читает тип снова.
+            if (segmentController == null)
+            {
+                throw new ReadAdapterException();
+            }
+
             // Set before the type is examined, so a controller of an unknown type disables
             // checking permanently instead of being read again.
             initialized = true;

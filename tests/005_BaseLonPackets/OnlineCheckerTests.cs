@@ -110,6 +110,26 @@ namespace Tests.BaseLonPacketsTests
             Assert.False(checker.IsOnline(At(10)));
         }
 
+        [Fact]
+        public void IsOnline_NoControllerTypeReplyStartsSilenceAndIsRetried()
+        {
+            var adapter = Ksg(ProKsg, 8);
+            adapter.ConfigMemory[8 * 11] = 0x80;
+            var type = adapter.AbsoluteMemory;
+            adapter.AbsoluteMemory = null;
+            var checker = new QuickLonDeviceOnlineCachedChecker(adapter);
+            Assert.Throws<ReadAdapterException>(() => checker.IsOnline(At(11)));
+            Assert.False(checker.IsOnline(At(1)));
+
+            adapter.AbsoluteMemory = new byte[0];
+            SetPrivate(checker, "ksgOffline", null);
+            Assert.Throws<ReadAdapterException>(() => checker.IsOnline(At(11)));
+
+            adapter.AbsoluteMemory = type;
+            SetPrivate(checker, "ksgOffline", null);
+            Assert.False(checker.IsOnline(At(11)));
+        }
+
         private class ThrowingOnce : IAdapter
         {
             private readonly IAdapter inner;

@@ -101,6 +101,13 @@ namespace Tests.BaseLonPacketsTests
         }
 
         [Fact]
+        public void IsReply_OneByteReplyGetsVerdict()
+        {
+            Assert.True(new ChecksumRecalculate(Node, 1).IsReply(new byte[] { 0x2F }));
+            Assert.False(new LeaveDomain(Node, 0, false).IsReply(new byte[] { 0xA4 }));
+        }
+
+        [Fact]
         public void MessageCodeRange_MatchesReplyByClassMask()
         {
             Assert.True(MessageCodeRange.Includes((int)MessageCode.NM_query_status, 0x31));

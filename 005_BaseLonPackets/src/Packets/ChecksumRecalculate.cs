@@ -35,8 +35,8 @@ namespace BaseLonPackets.Packets
             if (reply.Length == 1 && reply[0] == 16)
                 return false;
             // A second byte of 15 counts as a failed reply; a reply one byte long other than 16
-            // throws here.
-            if (reply[1] == 15)
+            // has no second byte and is accepted.
+            if (reply.Length > 1 && reply[1] == 15)
                 return false;
             return true;
         }

@@ -47,7 +47,7 @@ namespace BaseLonPackets.Packets
             if (reply.Length == 1 && reply[0] == 16)
                 return false;
             // A reply needs the high bit set in byte 0 and the code 0x24 in byte 1.
-            if (((reply[0] & 0x80) == 0) || (reply[1] != 0x24))
+            if (((reply[0] & 0x80) == 0) || (reply.Length < 2) || (reply[1] != 0x24))
                 return false;
 
             return true;
