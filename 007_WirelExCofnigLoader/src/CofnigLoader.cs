@@ -276,7 +276,7 @@ namespace WirelExCofnigLoader {
 
         /// <summary>
         /// The output is built as raw text, so item and resource fragments must already be valid
-        /// XML. Both builders are fields and are never cleared here.
+        /// XML. Both builders are fields; Save clears them before filling them.
         /// </summary>
         private string CompileTree()
         {
@@ -402,6 +402,9 @@ namespace WirelExCofnigLoader {
 
         public string Save()
         {
+            // Повторный вызов не должен повторять элементы и ресурсы прошлого сохранения.
+            itemBuilder.Clear();
+            resBuilder.Clear();
             XmlDocument xmlDocument = new XmlDocument();
             List<BaseCustomInfo> expanders = GetExpanders();
             int i = 0;
