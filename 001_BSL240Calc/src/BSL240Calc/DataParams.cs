@@ -452,10 +452,10 @@ namespace BSL240Calc.BSL240Calc
     public class DeviceInGrid : DeviceData, INotifyPropertyChanged
     {
         /// <summary>
-        /// The base constructor gets AlarmLimited cast to bool?, which is never null, so
-        /// HasAlarmMode is always true for grid rows, whatever the catalog entry had.
+        /// The base constructor gets null for a catalog entry without alarm mode, so the grid row
+        /// keeps the entry's HasAlarmMode.
         /// </summary>
-        public DeviceInGrid(DeviceData devData, int quantity, bool isAlarm ) : base(devData.Name, devData.CurrentMa, devData.CurrentAlarmMa, devData.LoadCapacitance, devData.Resistance, devData.AddressUse, (bool?)devData.AlarmLimited)
+        public DeviceInGrid(DeviceData devData, int quantity, bool isAlarm ) : base(devData.Name, devData.CurrentMa, devData.CurrentAlarmMa, devData.LoadCapacitance, devData.Resistance, devData.AddressUse, devData.HasAlarmMode ? (bool?)devData.AlarmLimited : null)
         {
             Quantity = quantity;
             IsAlarm = isAlarm;
