@@ -735,8 +735,8 @@ namespace CreateCertificateWizard
                 }
             }
 
-            // Ключ DER - PKCS#8 EncryptedPrivateKeyInfo (PBES2, AES-256-CBC), зашифрованный тем же
-            // паролем корневого сертификата, что и ключ PEM и PFX.
+            // The DER key is PKCS#8 EncryptedPrivateKeyInfo (PBES2, AES-256-CBC) under the same root
+            // password as the PEM key and the PFX.
             byte[] privateKeyToByteArray = EncryptedPrivateKeyInfoFactory.CreateEncryptedPrivateKeyInfo(Org.BouncyCastle.Asn1.Nist.NistObjectIdentifiers.IdAes256Cbc, PkcsObjectIdentifiers.IdHmacWithSha256, pass, SecureRandom.GetNextBytes(random, 16), 2048, random, privateKey).GetDerEncoded();
             FileStream fileStreamPriavetKey = null;
             try
@@ -813,8 +813,8 @@ namespace CreateCertificateWizard
             // earlier failure leaves the old settings in place.
             CertificateCreatorConfiguration.SetNodeValue(CertificateNumberConst, CertificateNumberStr);
             CertificateCreatorConfiguration.SetNodeValue(RootCertificateFileConst, RootCertificateFile);
-            // Новый корневой заменяет импортированный ранее: дочерние подписываются новым, а
-            // импортированный больше не предлагается при запуске.
+            // A new root replaces one imported earlier: children are signed by the new root, and the
+            // imported one is no longer offered at start.
             IsRootCertificateImported = false;
             CertificateCreatorConfiguration.SetNodeValue(IsRootCertificateImportedConst, "false");
             CertificateCreatorConfiguration.SetNodeValue(ImportedRootCertificateFileConst, null);
@@ -993,8 +993,8 @@ namespace CreateCertificateWizard
                 }
                 // The root public key feeds the authority key identifier further down.
                 root_publicKey = origin_cert.GetPublicKey();
-                // Издатель дочернего - субъект подписывающего сертификата (и для импортированного
-                // промежуточного, у которого издатель другой).
+                // The child's issuer is the signing certificate's subject, which also holds for an
+                // imported intermediate whose own issuer differs.
                 v3CertGen.SetIssuerDN(origin_cert.SubjectDN);
             }
             catch (Exception ex)
@@ -1053,9 +1053,9 @@ namespace CreateCertificateWizard
                     Int32.TryParse(length, out int_lenth);
 
                    
-                    // Ключ DER - PKCS#8 с ключом RSA: зашифрованный паролем корневого сертификата
-                    // (EncryptedPrivateKeyInfo, так пишется ключ DER корневого) или без пароля
-                    // (PrivateKeyInfo, начинается с номера версии).
+                    // A DER key is PKCS#8 holding an RSA key: either encrypted with the root password
+                    // (EncryptedPrivateKeyInfo, the form the root DER key is written in) or without a
+                    // password (PrivateKeyInfo, which starts with its version number).
                     var keyObject = Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, sera));
                     var traditionalKey = Asn1Sequence.GetInstance(keyObject)[0] is DerInteger ? Org.BouncyCastle.Asn1.Pkcs.PrivateKeyInfo.GetInstance(keyObject) : PrivateKeyInfoFactory.CreatePrivateKeyInfo(TxtRootCertificatePassword.Password.ToCharArray(), EncryptedPrivateKeyInfo.GetInstance(keyObject));
                     var bag = RsaPrivateKeyStructure.GetInstance(traditionalKey.ParsePrivateKey());
@@ -1439,8 +1439,8 @@ namespace CreateCertificateWizard
                     CertificateCreatorConfiguration.SetNodeValue(IsRootCertificateImportedConst, "true");
                     CertificateCreatorConfiguration.SetNodeValue(ImportedRootCertificateFileConst, this.ImportedRootCertificateFile);
                     CertificateCreatorConfiguration.SetNodeValue(ImportedRootCertificatePrivateKeyFileConst, this.ImportedRootCertificatePrivateKeyFile);
-                    // Импортированный корневой заменяет созданный ранее, и тот больше не предлагается
-                    // при запуске.
+                    // The imported root replaces one generated earlier, which is no longer offered at
+                    // start.
                     CertificateCreatorConfiguration.SetNodeValue(RootCertificateFileConst, null);
 
                     Page3.CanSelectNextPage = true;

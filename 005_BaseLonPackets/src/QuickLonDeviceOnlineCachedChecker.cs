@@ -45,7 +45,7 @@ namespace BaseLonPackets
         /// </summary>
         private DateTime? ksgOffline;
         /// <summary>
-        /// Защищает проверку со сбросом и запись ksgOffline при вызовах из нескольких потоков.
+        /// Guards the check-and-clear and the setting of ksgOffline across threads.
         /// </summary>
         private readonly object ksgOfflineLock = new object();
 
@@ -235,8 +235,8 @@ namespace BaseLonPackets
         private void Initialize(IAddres ksgAddress)
         {
             var segmentController = GetSegmentControllerDescription(ksgAddress);
-            // Нет ответа или ответ не из одного байта — ошибка чтения: флаг остаётся false,
-            // и следующая проверка читает тип снова.
+            // No reply, or a reply that is not one byte, is a failed read: the flag stays false and
+            // the next check reads the type again.
             if (segmentController == null)
             {
                 throw new ReadAdapterException();

@@ -402,7 +402,7 @@ namespace WirelExCofnigLoader {
 
         public string Save()
         {
-            // Повторный вызов не должен повторять элементы и ресурсы прошлого сохранения.
+            // A second call must not repeat the items and resources of the previous one.
             itemBuilder.Clear();
             resBuilder.Clear();
             XmlDocument xmlDocument = new XmlDocument();
