@@ -297,7 +297,6 @@ namespace BSL240Calc.BSL240Calc
 
             try
             {
-                int num = 0;
                 foreach (XmlNode ind in listDevices)
                 {
 
@@ -315,7 +314,6 @@ namespace BSL240Calc.BSL240Calc
                         param.Add(meas, new WireParameters(res, cap));
                     }
                     cables.Add(name, new WireData(name, pname, param));
-                    num++;
                 }
             }
             catch (Exception e)
