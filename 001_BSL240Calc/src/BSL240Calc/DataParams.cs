@@ -291,13 +291,13 @@ namespace BSL240Calc.BSL240Calc
                 throw new ApplicationException("Ошибка во время загрузки параметров кабелей");
             doc.Load(textReader);
 
-            XmlNodeList listDevices = doc.GetElementsByTagName("Cable");
-            if (listDevices.Count == 0)
+            XmlNodeList listCables = doc.GetElementsByTagName("Cable");
+            if (listCables.Count == 0)
                 throw new ApplicationException("Ошибка во время загрузки параметров кабелей (Не найдена метка 'Cable')");
 
             try
             {
-                foreach (XmlNode ind in listDevices)
+                foreach (XmlNode ind in listCables)
                 {
 
                     string name = ind.Attributes["Name"].Value;
