@@ -253,18 +253,18 @@ namespace BSL240Calc.BSL240Calc
             // current culture.
             try
             {
-                foreach (XmlNode ind in listDevices)
+                foreach (XmlNode deviceNode in listDevices)
                 {
-                    string name = ind.Attributes["Name"].Value;
-                    int current = int.Parse(ind.Attributes["Current"].Value);
-                    int currentAlarm = int.Parse(ind.Attributes["AlarmedCurrent"].Value);
-                    int capacitive = int.Parse(ind.Attributes["Capacitance"].Value);
-                    float resistance = float.Parse(ind.Attributes["Resistance"].Value);
+                    string name = deviceNode.Attributes["Name"].Value;
+                    int current = int.Parse(deviceNode.Attributes["Current"].Value);
+                    int currentAlarm = int.Parse(deviceNode.Attributes["AlarmedCurrent"].Value);
+                    int capacitive = int.Parse(deviceNode.Attributes["Capacitance"].Value);
+                    float resistance = float.Parse(deviceNode.Attributes["Resistance"].Value);
                     // A missing AddressUse counts as one address.
-                    int addressUse = ind.Attributes["AddressUse"] == null ? 1 : int.Parse(ind.Attributes["AddressUse"].Value);
+                    int addressUse = deviceNode.Attributes["AddressUse"] == null ? 1 : int.Parse(deviceNode.Attributes["AddressUse"].Value);
                     // A missing AlarmLimited becomes null, which DeviceData records as no alarm
                     // mode.
-                    bool? alarmLimited = ind.Attributes["AlarmLimited"] == null ? null : (bool?)bool.Parse(ind.Attributes["AlarmLimited"].Value);
+                    bool? alarmLimited = deviceNode.Attributes["AlarmLimited"] == null ? null : (bool?)bool.Parse(deviceNode.Attributes["AlarmLimited"].Value);
                     DeviceData device = new DeviceData(name, current, currentAlarm, capacitive, resistance, addressUse, alarmLimited);
                     bslDevices.Add(device.Name, device);
                 }
@@ -297,20 +297,20 @@ namespace BSL240Calc.BSL240Calc
 
             try
             {
-                foreach (XmlNode ind in listCables)
+                foreach (XmlNode cableNode in listCables)
                 {
 
-                    string name = ind.Attributes["Name"].Value;
-                    string pname = ind.Attributes["ParamName"].Value;
+                    string name = cableNode.Attributes["Name"].Value;
+                    string pname = cableNode.Attributes["ParamName"].Value;
                     // Every child node is read as a parameter row and needs Param, Res and Cap; a
                     // repeated Param throws from Dictionary.Add.
-                    XmlNodeList childs = ind.ChildNodes;
+                    XmlNodeList childs = cableNode.ChildNodes;
                     Dictionary<string, WireParameters> param = new Dictionary<string, WireParameters>();
-                    foreach (XmlNode indNode in childs)
+                    foreach (XmlNode wireNode in childs)
                     {
-                        string meas = indNode.Attributes["Param"].Value;
-                        double res = double.Parse(indNode.Attributes["Res"].Value);
-                        double cap = double.Parse(indNode.Attributes["Cap"].Value);
+                        string meas = wireNode.Attributes["Param"].Value;
+                        double res = double.Parse(wireNode.Attributes["Res"].Value);
+                        double cap = double.Parse(wireNode.Attributes["Cap"].Value);
                         param.Add(meas, new WireParameters(res, cap));
                     }
                     cables.Add(name, new WireData(name, pname, param));
