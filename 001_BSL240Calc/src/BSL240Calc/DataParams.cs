@@ -691,10 +691,10 @@ namespace BSL240Calc.BSL240Calc
 
             foreach (var item in CalculatedParams)
             {
-                XmlElement child1 = doc.CreateElement(item.Key.ToString());
+                XmlElement paramChild = doc.CreateElement(item.Key.ToString());
 
-                child1.SetAttribute("value", Math.Round( item.Value, 2).ToString());
-                child.AppendChild(child1);
+                paramChild.SetAttribute("value", Math.Round( item.Value, 2).ToString());
+                child.AppendChild(paramChild);
 
             }
 
