@@ -939,7 +939,7 @@ namespace CreateCertificateWizard
             X509V3CertificateGenerator v3CertGen = new X509V3CertificateGenerator();
 
             string rootCertificateNameWithFormat = RootCertificateNamePrefix + @"_" + CertificateNumberStr;
-            Stream sera = null;
+            Stream rootFileStream = null;
             TextReader textReader = null;
             var origin_cert = null as Org.BouncyCastle.X509.X509Certificate;
             var root_publicKey = null as AsymmetricKeyParameter;
@@ -961,23 +961,23 @@ namespace CreateCertificateWizard
             {
                 // Every name here is resolved inside the working directory, so the imported files
                 // must have been copied there first.
-                sera = new FileStream(Path.Combine(WorkingDirectory, rootCertificateNameResource), FileMode.Open, FileAccess.Read);
+                rootFileStream = new FileStream(Path.Combine(WorkingDirectory, rootCertificateNameResource), FileMode.Open, FileAccess.Read);
                 // The branch is chosen by file extension alone. Names picked on Page3 are
                 // lowercased, so ".PEM" files also take the PEM path.
                 if (rootCertificateNameResource.EndsWith(@".pem"))
                 {
-                    textReader = new StreamReader(sera);
+                    textReader = new StreamReader(rootFileStream);
                     origin_cert = (Org.BouncyCastle.X509.X509Certificate)new Org.BouncyCastle.OpenSsl.PemReader(textReader).ReadObject();
                 }
                 else
                 {
                     // The stream length is converted to int via string parsing. A length outside
                     // the int range parses as 0.
-                    string length = sera.Length.ToString();
+                    string length = rootFileStream.Length.ToString();
                     int int_lenth = 0;
                     Int32.TryParse(length, out int_lenth);
                     
-                    var x509CertificateStructure = Org.BouncyCastle.Asn1.X509.X509CertificateStructure.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, sera)));
+                    var x509CertificateStructure = Org.BouncyCastle.Asn1.X509.X509CertificateStructure.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, rootFileStream)));
                     var tBSCertificate = x509CertificateStructure.TbsCertificate;
                     var signatureAlgorithm = x509CertificateStructure.SignatureAlgorithm;
 
@@ -1015,10 +1015,10 @@ namespace CreateCertificateWizard
                     textReader.Close();
                     textReader.Dispose();
                 }
-                if (sera != null)
+                if (rootFileStream != null)
                 {
-                    sera.Close();
-                    sera.Dispose();
+                    rootFileStream.Close();
+                    rootFileStream.Dispose();
                 }
             }
 
@@ -1035,20 +1035,20 @@ namespace CreateCertificateWizard
             }
             try
             {
-                sera = new FileStream(Path.Combine(WorkingDirectory, privateKeyResource), FileMode.Open, FileAccess.Read);
+                rootFileStream = new FileStream(Path.Combine(WorkingDirectory, privateKeyResource), FileMode.Open, FileAccess.Read);
 
                 // A PEM key is decrypted with the root password typed on Page4. This matches the
                 // triple-DES encryption applied when the root key was written.
                 if (privateKeyResource.EndsWith(@".pem"))
                 {
-                    textReader = new StreamReader(sera);
+                    textReader = new StreamReader(rootFileStream);
                     IPasswordFinder pwdFinder = new PasswordFinder(TxtRootCertificatePassword.Password);
                     origin_privateKey = (((Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair)new Org.BouncyCastle.OpenSsl.PemReader(textReader, pwdFinder).ReadObject())).Private;
                 }
                 else
                 {
 
-                    string length = sera.Length.ToString();
+                    string length = rootFileStream.Length.ToString();
                     int int_lenth = 0;
                     Int32.TryParse(length, out int_lenth);
 
@@ -1056,7 +1056,7 @@ namespace CreateCertificateWizard
                     // A DER key is PKCS#8 holding an RSA key: either encrypted with the root password
                     // (EncryptedPrivateKeyInfo, the form the root DER key is written in) or without a
                     // password (PrivateKeyInfo, which starts with its version number).
-                    var keyObject = Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, sera));
+                    var keyObject = Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(TlsUtilities.ReadFully(int_lenth, rootFileStream));
                     var traditionalKey = Asn1Sequence.GetInstance(keyObject)[0] is DerInteger ? Org.BouncyCastle.Asn1.Pkcs.PrivateKeyInfo.GetInstance(keyObject) : PrivateKeyInfoFactory.CreatePrivateKeyInfo(TxtRootCertificatePassword.Password.ToCharArray(), EncryptedPrivateKeyInfo.GetInstance(keyObject));
                     var bag = RsaPrivateKeyStructure.GetInstance(traditionalKey.ParsePrivateKey());
                     origin_privateKey = new RsaPrivateCrtKeyParameters(
@@ -1089,10 +1089,10 @@ namespace CreateCertificateWizard
                     textReader.Close();
                     textReader.Dispose();
                 }
-                if (sera != null)
+                if (rootFileStream != null)
                 {
-                    sera.Close();
-                    sera.Dispose();
+                    rootFileStream.Close();
+                    rootFileStream.Dispose();
                 }
 
             }
@@ -1151,7 +1151,7 @@ namespace CreateCertificateWizard
             Org.BouncyCastle.X509.X509Certificate certificate = v3CertGen.Generate(signatureFactory);
 
             int hashCode = certificate.GetHashCode();
-            var aaa = certificate.GetSubjectAlternativeNames();
+            var subjectAlternativeNames = certificate.GetSubjectAlternativeNames();
             char[] pass = (TxtChildPassword.Password).ToCharArray();
 
 
@@ -1185,12 +1185,12 @@ namespace CreateCertificateWizard
             }
 
 
-            byte[] aaf = certificate.GetEncoded();
+            byte[] certificateToByteArray = certificate.GetEncoded();
             FileStream fs = null;
             try
             {
                 fs = new FileStream(Path.Combine(WorkingDirectory, fileNameprefix + ".der"), FileMode.Create, FileAccess.ReadWrite);
-                fs.Write(aaf, 0, aaf.Length);
+                fs.Write(certificateToByteArray, 0, certificateToByteArray.Length);
             }
             catch (Exception ex)
             {
