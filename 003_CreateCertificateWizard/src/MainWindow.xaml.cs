@@ -348,8 +348,7 @@ namespace CreateCertificateWizard
         /// </summary>
         private void Wizard_OnNext(object sender, CancelRoutedEventArgs e)
         {
-            string s = ((System.Windows.FrameworkElement) WizardCtrl.CurrentPage).Name;
-            switch (s)
+            switch (WizardCtrl.CurrentPage.Name)
             {
                 case "Page1":
                     CertificateCreatorConfiguration.SetNodeValue(WorkingDirectoryConst, WorkingDirectory);
@@ -941,8 +940,8 @@ namespace CreateCertificateWizard
             string rootCertificateNameWithFormat = RootCertificateNamePrefix + @"_" + CertificateNumberStr;
             Stream rootFileStream = null;
             TextReader textReader = null;
-            var origin_cert = null as Org.BouncyCastle.X509.X509Certificate;
-            var root_publicKey = null as AsymmetricKeyParameter;
+            Org.BouncyCastle.X509.X509Certificate origin_cert = null;
+            AsymmetricKeyParameter root_publicKey = null;
             
 
             string rootCertificateNameResource = string.Empty;
@@ -1022,7 +1021,7 @@ namespace CreateCertificateWizard
                 }
             }
 
-            var origin_privateKey = null as AsymmetricKeyParameter;
+            AsymmetricKeyParameter origin_privateKey = null;
             string privateKeyResource = string.Empty;
             
             if (this.IsRootCertificateImported)
