@@ -1115,15 +1115,15 @@ namespace CreateCertificateWizard
                 GeneralName[] generalNameDNSNameEntry = null;
                 if (!TxtServerDomainName.Text.Contains(@"."))
                 {
-                    generalNameDNSNameEntries1 = new GeneralName(2, TxtServerDomainName.Text);
+                    generalNameDNSNameEntries1 = new GeneralName(GeneralName.DnsName, TxtServerDomainName.Text);
                     generalNameDNSNameEntry = new GeneralName[] { generalNameDNSNameEntries1 };
                 }
                 else
                 {
                     int posDot = TxtServerDomainName.Text.IndexOf(@".", 0);
                     string postPart = TxtServerDomainName.Text.Substring(0, posDot);
-                    generalNameDNSNameEntries1 = new GeneralName(2, postPart);
-                    generalNameDNSNameEntries2 = new GeneralName(2, TxtServerDomainName.Text);
+                    generalNameDNSNameEntries1 = new GeneralName(GeneralName.DnsName, postPart);
+                    generalNameDNSNameEntries2 = new GeneralName(GeneralName.DnsName, TxtServerDomainName.Text);
                     generalNameDNSNameEntry = new GeneralName[] { generalNameDNSNameEntries1, generalNameDNSNameEntries2 };
                 }
 
