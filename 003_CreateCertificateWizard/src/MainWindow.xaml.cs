@@ -308,7 +308,7 @@ namespace CreateCertificateWizard
 			{
 				_log.Info("create a new ReadMe.txt");
 				string assemblyLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-				string origConfigFile = Path.Combine(assemblyLocation, System.Configuration.ConfigurationManager.AppSettings["ReadMeFile"]);
+				string origReadMeFile = Path.Combine(assemblyLocation, System.Configuration.ConfigurationManager.AppSettings["ReadMeFile"]);
 
 				try
 				{
@@ -318,13 +318,13 @@ namespace CreateCertificateWizard
 					{
 						if (Directory.CreateDirectory(initialCertificateFolderPath).Exists)
 						{
-							File.Copy(origConfigFile, readMeFile);
+							File.Copy(origReadMeFile, readMeFile);
 						}
 					}
 					else
 					{
 
-						File.Copy(origConfigFile, readMeFile);
+						File.Copy(origReadMeFile, readMeFile);
 					}
 
 				}
