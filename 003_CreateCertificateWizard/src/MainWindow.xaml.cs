@@ -599,8 +599,8 @@ namespace CreateCertificateWizard
 
             // The root number is a random 16-bit probable prime, so it lies between 32768 and
             // 65535. It names the root files and marks every child of this root.
-            BigInteger tmpInt = new BigInteger(16, 16, new System.Random());
-            this.CertificateNumberStr = tmpInt.IntValue.ToString();
+            BigInteger rootNumber = new BigInteger(16, 16, new System.Random());
+            this.CertificateNumberStr = rootNumber.IntValue.ToString();
             
             string fileNameprefix = RootCertificateNamePrefix + @"_" + CertificateNumberStr;
             
@@ -1430,8 +1430,8 @@ namespace CreateCertificateWizard
 
                     // An imported root has no number of its own, so a fresh 16-bit prime is drawn
                     // to imprint its children's names.
-                    BigInteger tmpInt = new BigInteger(16, 16, new System.Random());
-                    this.CertificateNumberStr = tmpInt.IntValue.ToString();
+                    BigInteger rootNumber = new BigInteger(16, 16, new System.Random());
+                    this.CertificateNumberStr = rootNumber.IntValue.ToString();
                     CertificateCreatorConfiguration.SetNodeValue(CertificateNumberConst, this.CertificateNumberStr);
                     // These keys are written only once both the certificate and the key file have
                     // been chosen.
