@@ -620,13 +620,13 @@ namespace CreateCertificateWizard
             // The domain is split at its last dot into two DC parts. "CA.EXAMPLE.LOCAL" gives
             // DC=CA.EXAMPLE and DC=LOCAL. Validation above guarantees at least one dot, so the
             // index is never -1.
-            int rdnSrtringStartIndex = RootCertificateStorageDomainName.LastIndexOf(@".");
-            string rndNamePart1 = RootCertificateStorageDomainName.Substring(0, rdnSrtringStartIndex);
-            string rndNamePart2 = RootCertificateStorageDomainName.Substring(rdnSrtringStartIndex + 1);
+            int lastDotIndex = RootCertificateStorageDomainName.LastIndexOf(@".");
+            string dcPart1 = RootCertificateStorageDomainName.Substring(0, lastDotIndex);
+            string dcPart2 = RootCertificateStorageDomainName.Substring(lastDotIndex + 1);
             // Issuer and subject are the same DN, which makes the root self-signed.
-            v3CertGen.SetIssuerDN(new X509Name("CN=" + RootCertificateFullName + ",DC=" + rndNamePart1 + ",DC=" + rndNamePart2));
+            v3CertGen.SetIssuerDN(new X509Name("CN=" + RootCertificateFullName + ",DC=" + dcPart1 + ",DC=" + dcPart2));
 
-            v3CertGen.SetSubjectDN(new X509Name("CN=" + RootCertificateFullName + ",DC=" + rndNamePart1 + ",DC=" + rndNamePart2));
+            v3CertGen.SetSubjectDN(new X509Name("CN=" + RootCertificateFullName + ",DC=" + dcPart1 + ",DC=" + dcPart2));
 
             // valid from one day past from date of creation
             v3CertGen.SetNotBefore(caNotBefore);
