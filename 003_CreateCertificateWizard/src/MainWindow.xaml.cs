@@ -885,8 +885,8 @@ namespace CreateCertificateWizard
                 TxtChildCertificateName.Text =
                     TxtChildCertificateName.Text.Replace("_"+this.CertificateNumberStr, string.Empty);
                 
-                int laststpos = TxtChildCertificateName.Text.LastIndexOf(@"_");
-                TxtChildCertificateName.Text = TxtChildCertificateName.Text.Remove(laststpos);
+                int lastUnderscoreIndex = TxtChildCertificateName.Text.LastIndexOf(@"_");
+                TxtChildCertificateName.Text = TxtChildCertificateName.Text.Remove(lastUnderscoreIndex);
             }
 
             X509Extension caExt = new X509Extension(true, new DerOctetString(new Org.BouncyCastle.Asn1.X509.BasicConstraints(false)));
