@@ -11,13 +11,13 @@ namespace BaseLonPackets.Transport
         /// </summary>
         public static byte[] ToLonData(byte[] data)
         {
-            var array = new byte[data.Length + 4];
-            array[0] = 0xD9;
-            array[1] = (byte) data.Length;
-            array[2] = 0x04;
-            Array.Copy(data, 0, array, 3, data.Length);
-            array[array.Length - 1] = GetXOR(array, array.Length - 1);
-            return array;
+            var frame = new byte[data.Length + 4];
+            frame[0] = 0xD9;
+            frame[1] = (byte) data.Length;
+            frame[2] = 0x04;
+            Array.Copy(data, 0, frame, 3, data.Length);
+            frame[frame.Length - 1] = GetXOR(frame, frame.Length - 1);
+            return frame;
         }
 
         public static byte GetXOR(byte[] data, int size)
@@ -102,9 +102,9 @@ namespace BaseLonPackets.Transport
                 return null;
             }
 
-            var ret = new byte[length];
-            Array.Copy(lonReply, 3, ret, 0, length);
-            return ret;
+            var payload = new byte[length];
+            Array.Copy(lonReply, 3, payload, 0, length);
+            return payload;
         }
 
         public static byte[] GetLonResponseCommand()
