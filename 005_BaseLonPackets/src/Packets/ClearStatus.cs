@@ -34,7 +34,7 @@ namespace BaseLonPackets.Packets
         /// <summary>
         /// Any reply, even null, is accepted.
         /// </summary>
-        public bool IsReply(byte[] arr)
+        public bool IsReply(byte[] reply)
         {
             return true;
         }
