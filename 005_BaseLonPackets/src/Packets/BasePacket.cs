@@ -28,11 +28,11 @@ namespace BaseLonPackets.Packets
         /// <summary>
         /// Keeps the framed array in the field as well as returning it.
         /// </summary>
-        protected byte[] GetData(byte[] arr)
+        protected byte[] GetData(byte[] payload)
         {
-            array = new byte[arr.Length + 1];
+            array = new byte[payload.Length + 1];
             array[0] = (byte) commandType;
-            Buffer.BlockCopy(arr, 0, array, 1, arr.Length);
+            Buffer.BlockCopy(payload, 0, array, 1, payload.Length);
             return array;
         }
     }
