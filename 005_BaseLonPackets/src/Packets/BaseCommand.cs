@@ -146,10 +146,10 @@ namespace BaseLonPackets.Packets
             var rawData = GetData();
             if (data == null) return rawData;
             if (typeAddres == AddresType.NeuronID) return command;
-            var rval = new byte[data.Length + 1];
-            rval[0] = command[0];
-            Buffer.BlockCopy(data, 0, rval, 1, data.Length);
-            return rval;
+            var codeAndData = new byte[data.Length + 1];
+            codeAndData[0] = command[0];
+            Buffer.BlockCopy(data, 0, codeAndData, 1, data.Length);
+            return codeAndData;
         }
     }
 }
