@@ -74,7 +74,7 @@ namespace WirelExCofnigLoader {
                     offset += 4;
                 }
                 while (offset < 64);
-                Module1.Free((void*)ChildExpanderPowerLevels);
+                Module1.Free(ChildExpanderPowerLevels);
             }
             if (PowerLevels != null)
             {
@@ -85,29 +85,25 @@ namespace WirelExCofnigLoader {
                     offset += 4;
                 }
                 while (offset < 64);
-                Module1.Free((void*)PowerLevels);
+                Module1.Free(PowerLevels);
             }
             // Each block is released with its own byte size, so these sizes must stay in step with
             // the allocations.
-            GlobPartStruct* global_GlobPart = Global_GlobPart;
-            if (global_GlobPart != null)
+            if (Global_GlobPart != null)
             {
-                Module1.delete((void*)global_GlobPart, 18u);
+                Module1.delete(Global_GlobPart, 18u);
             }
-            SettingsStruct* settInMem = SettInMem;
-            if (settInMem != null)
+            if (SettInMem != null)
             {
-                Module1.delete((void*)settInMem, 1376u);
+                Module1.delete(SettInMem, 1376u);
             }
-            TRanrotBGenerator* randGen = RandGen;
-            if (randGen != null)
+            if (RandGen != null)
             {
-                Module1.delete((void*)randGen, 76u);
+                Module1.delete(RandGen, 76u);
             }
-            NetStruct* propsInMem = PropsInMem;
-            if (propsInMem != null)
+            if (PropsInMem != null)
             {
-                Module1.delete((void*)propsInMem, 492120u);
+                Module1.delete(PropsInMem, 492120u);
             }
         }
 
