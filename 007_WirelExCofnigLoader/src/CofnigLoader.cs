@@ -53,7 +53,7 @@ namespace WirelExCofnigLoader {
             ByteArray = File.ReadAllBytes(fileName);
             isCorrect = ByteArray.Length == sizeof(NetStruct);
             byte[] image = isCorrect ? ByteArray : new byte[sizeof(NetStruct)];
-            PropsInMem = (NetStruct*)Module1.@new((uint)image.Length);
+            PropsInMem = (NetStruct*)NativeHeap.@new((uint)image.Length);
             Marshal.Copy(image, 0, (IntPtr)PropsInMem, image.Length);
         }
 
@@ -69,41 +69,41 @@ namespace WirelExCofnigLoader {
                     uint level = (uint)(*(int*)((byte*)ChildExpanderPowerLevels + offset));
                     if (level != 0)
                     {
-                        Module1.Free((void*)level);
+                        NativeHeap.Free((void*)level);
                     }
                     offset += 4;
                 }
                 while (offset < 64);
-                Module1.Free(ChildExpanderPowerLevels);
+                NativeHeap.Free(ChildExpanderPowerLevels);
             }
             if (PowerLevels != null)
             {
                 int offset = 0;
                 do
                 {
-                    Module1.Free((void*)(*(int*)((byte*)PowerLevels + offset)));
+                    NativeHeap.Free((void*)(*(int*)((byte*)PowerLevels + offset)));
                     offset += 4;
                 }
                 while (offset < 64);
-                Module1.Free(PowerLevels);
+                NativeHeap.Free(PowerLevels);
             }
             // Each block is released with its own byte size, so these sizes must stay in step with
             // the allocations.
             if (Global_GlobPart != null)
             {
-                Module1.delete(Global_GlobPart, 18u);
+                NativeHeap.delete(Global_GlobPart, 18u);
             }
             if (SettInMem != null)
             {
-                Module1.delete(SettInMem, 1376u);
+                NativeHeap.delete(SettInMem, 1376u);
             }
             if (RandGen != null)
             {
-                Module1.delete(RandGen, 76u);
+                NativeHeap.delete(RandGen, 76u);
             }
             if (PropsInMem != null)
             {
-                Module1.delete(PropsInMem, 492120u);
+                NativeHeap.delete(PropsInMem, 492120u);
             }
         }
 

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// Выделение и освобождение памяти нативных структур: new, sized delete и free из C-рантайма.
 /// Блок, выделенный <see cref="@new"/>, освобождается <see cref="delete"/> или <see cref="Free"/>.
 /// </summary>
-internal static unsafe class Module1
+internal static unsafe class NativeHeap
 {
     public static void* @new(uint size)
     {
