@@ -364,14 +364,14 @@ namespace WirelExCofnigLoader {
             {
                 do
                 {
-                    expander = (BaseStreletcInfo)(object)expanders[i];
+                    expander = (BaseStreletcInfo)expanders[i];
                     expanderNode = new StreletcExpanderTreeNode();
-                    ((TreeNode)expanderNode).Text = ((BaseCustomInfo)expander).TypeName;
+                    expanderNode.Text = expander.TypeName;
                     expanderNode.LoadedData = expander.Param;
-                    ((TreeNode)rootNode).Nodes.Add((TreeNode)expanderNode);
+                    rootNode.Nodes.Add(expanderNode);
                     // Only type 64 / sub-type 0 expanders (stored type 0) get sensor child nodes.
                     // Every other expander shows up without children.
-                    if (((DeviceCustomInfo)expander).Type == 64 && ((DeviceCustomInfo)expander).SubType == 0)
+                    if (expander.Type == 64 && expander.SubType == 0)
                     {
                         List<BaseCustomInfo> sensors = GetSensors(expander.Id);
                         int j = 0;
@@ -379,11 +379,11 @@ namespace WirelExCofnigLoader {
                         {
                             do
                             {
-                                BaseStreletcInfo sensor = (BaseStreletcInfo)(object)sensors[j];
+                                BaseStreletcInfo sensor = (BaseStreletcInfo)sensors[j];
                                 sensorNode = new StreletcSensorTreeNode();
-                                ((TreeNode)sensorNode).Text = ((BaseCustomInfo)sensor).TypeName;
+                                sensorNode.Text = sensor.TypeName;
                                 sensorNode.LoadedData = sensor.Param;
-                                ((TreeNode)expanderNode).Nodes.Add((TreeNode)sensorNode);
+                                expanderNode.Nodes.Add(sensorNode);
                                 j++;
                             }
                             while (j < sensors.Count);
@@ -421,10 +421,10 @@ namespace WirelExCofnigLoader {
             {
                 do
                 {
-                    expander = (BaseStreletcInfo)(object)expanders[i];
+                    expander = (BaseStreletcInfo)expanders[i];
                     expanderItem = xmlDocument.CreateNode(XmlNodeType.Element, "Item", "");
                     nameAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "name", "");
-                    nameAttribute.Value = ((BaseCustomInfo)expander).Name;
+                    nameAttribute.Value = expander.Name;
                     expanderItem.Attributes.SetNamedItem(nameAttribute);
                     // The attribute is spelled "addres", and an importer must match that spelling
                     // exactly.
@@ -433,14 +433,14 @@ namespace WirelExCofnigLoader {
                     addressAttribute.Value = id.ToString();
                     expanderItem.Attributes.SetNamedItem(addressAttribute);
                     keyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "key", "");
-                    keyAttribute.Value = ((BaseCustomInfo)expander).Key;
+                    keyAttribute.Value = expander.Key;
                     expanderItem.Attributes.SetNamedItem(keyAttribute);
                     XmlNode idAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "id", "");
                     Guid guid = Guid.NewGuid();
                     idAttribute.Value = guid.ToString();
                     expanderItem.Attributes.SetNamedItem(idAttribute);
                     XmlNode imageKeyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "imageKey", "");
-                    deviceDescription = devicesCollection.GetDeviceDescription((int)((DeviceCustomInfo)expander).Type, (int)((DeviceCustomInfo)expander).SubType);
+                    deviceDescription = devicesCollection.GetDeviceDescription(expander.Type, expander.SubType);
                     imageKeyAttribute.Value = deviceDescription.DefaultIcon;
                     expanderItem.Attributes.SetNamedItem(imageKeyAttribute);
                     XmlNode typeAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "type", "");
@@ -451,7 +451,7 @@ namespace WirelExCofnigLoader {
                     resBuilder.AppendFormat("<Resource id=\"{0}\">{1}</Resource>", idAttribute.Value, expander.Param);
                     // Only type 64 / sub-type 0 expanders (stored type 0), with their sensors
                     // nested, are written to the items list.
-                    if (((DeviceCustomInfo)expander).Type == 64 && ((DeviceCustomInfo)expander).SubType == 0)
+                    if (expander.Type == 64 && expander.SubType == 0)
                     {
                         List<BaseCustomInfo> sensors = GetSensors(expander.Id);
                         int j = 0;
@@ -459,18 +459,18 @@ namespace WirelExCofnigLoader {
                         {
                             do
                             {
-                                sensor = (BaseStreletcInfo)(object)sensors[j];
+                                sensor = (BaseStreletcInfo)sensors[j];
                                 sensorItem = xmlDocument.CreateNode(XmlNodeType.Element, "Item", "");
                                 expanderItem.AppendChild(sensorItem);
                                 sensorNameAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "name", "");
-                                sensorNameAttribute.Value = ((BaseCustomInfo)sensor).Name;
+                                sensorNameAttribute.Value = sensor.Name;
                                 sensorItem.Attributes.SetNamedItem(sensorNameAttribute);
                                 sensorAddressAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "addres", "");
                                 id = sensor.Id;
                                 sensorAddressAttribute.Value = id.ToString();
                                 sensorItem.Attributes.SetNamedItem(sensorAddressAttribute);
                                 sensorKeyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "key", "");
-                                sensorKeyAttribute.Value = ((BaseCustomInfo)sensor).Key;
+                                sensorKeyAttribute.Value = sensor.Key;
                                 sensorItem.Attributes.SetNamedItem(sensorKeyAttribute);
                                 XmlNode sensorIdAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "id", "");
                                 Guid sensorGuid = Guid.NewGuid();
@@ -479,13 +479,13 @@ namespace WirelExCofnigLoader {
                                 sensorImageKeyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "imageKey", "");
                                 // Sensors of type 0 take their icon from the error description
                                 // table.
-                                if (((DeviceCustomInfo)sensor).Type == 0)
+                                if (sensor.Type == 0)
                                 {
-                                    deviceDescription = devicesCollection.GetErrorDeviceDescription((int)((DeviceCustomInfo)sensor).Type, (int)((DeviceCustomInfo)sensor).SubType);
+                                    deviceDescription = devicesCollection.GetErrorDeviceDescription(sensor.Type, sensor.SubType);
                                 }
                                 else
                                 {
-                                    deviceDescription = devicesCollection.GetDeviceDescription((int)((DeviceCustomInfo)sensor).Type, (int)((DeviceCustomInfo)sensor).SubType);
+                                    deviceDescription = devicesCollection.GetDeviceDescription(sensor.Type, sensor.SubType);
                                 }
                                 sensorImageKeyAttribute.Value = deviceDescription.DefaultIcon;
                                 sensorItem.Attributes.SetNamedItem(sensorImageKeyAttribute);
@@ -533,7 +533,7 @@ namespace WirelExCofnigLoader {
                 currentNameOffset = nameOffset;
                 do
                 {
-                    partition = (Streletc.StreletcPartition.Info)(object)DevFactory.Instance.GetCustomInfoByKey("Локальный раздел");
+                    partition = (Streletc.StreletcPartition.Info)DevFactory.Instance.GetCustomInfoByKey("Локальный раздел");
                     partition.Number = partIndex + 1;
                     partition.DeviceNumber = deviceNumber;
                     partition.Name = CharToString((sbyte*)(propsInMem + currentNameOffset));
@@ -554,7 +554,7 @@ namespace WirelExCofnigLoader {
                     {
                         partition.AutomaticCheck = true;
                     }
-                    list.Add((BaseCustomInfo)(object)partition);
+                    list.Add(partition);
                     partIndex++;
                     currentNameOffset += 16;
                 }
@@ -603,9 +603,9 @@ namespace WirelExCofnigLoader {
                         // low byte.
                         subType = (byte)(*(int*)(subTypeOffset + propsInMem) >>> 4);
                         name = CharToString((sbyte*)(propsInMem + nameOffset + 41190));
-                        DeviceDescription deviceDescription = devicesCollection.GetDeviceDescription((int)type, (int)subType);
-                        info = (BaseStreletcInfo)(object)DevFactory.Instance.GetCustomInfoByTypeSubType(type, subType, false);
-                        ((DeviceCustomInfo)info).FirmwareVersion = *(expNum + propsInMem + 74320) & 0xF;
+                        DeviceDescription deviceDescription = devicesCollection.GetDeviceDescription(type, subType);
+                        info = (BaseStreletcInfo)DevFactory.Instance.GetCustomInfoByTypeSubType(type, subType, false);
+                        info.FirmwareVersion = *(expNum + propsInMem + 74320) & 0xF;
                         info.Number = expNum;
                         info.Id = (byte)expNum;
                         info.Param = ExpanderToString(expNum, deviceDescription.Name);
@@ -613,9 +613,9 @@ namespace WirelExCofnigLoader {
                         // empty name keeps the default.
                         if (name.Length != 0)
                         {
-                            ((BaseCustomInfo)info).Name = name;
+                            info.Name = name;
                         }
-                        list.Add((BaseCustomInfo)(object)info);
+                        list.Add(info);
                     }
                 }
                 expNum++;
@@ -652,7 +652,7 @@ namespace WirelExCofnigLoader {
                     description = CharToString((sbyte*)(propsInMem + nameOffset + 360536));
                     DeviceDescription deviceDescription = devicesCollection.GetDeviceDescription(0, 1);
                     string name = deviceDescription.Name;
-                    info = (BaseStreletcInfo)(object)DevFactory.Instance.GetCustomInfoByTypeSubType(0, 1, false);
+                    info = (BaseStreletcInfo)DevFactory.Instance.GetCustomInfoByTypeSubType(0, 1, false);
                     info.Number = routerNum;
                     // Routers reuse the expander field layout and index it by router number. Id is
                     // left at the factory value.
@@ -660,9 +660,9 @@ namespace WirelExCofnigLoader {
                     info.LogickType = 1;
                     if (description.Length != 0)
                     {
-                        ((BaseCustomInfo)info).Name = description;
+                        info.Name = description;
                     }
-                    list.Add((BaseCustomInfo)(object)info);
+                    list.Add(info);
                 }
                 routerNum++;
                 flagsOffset += 20;
@@ -705,19 +705,19 @@ namespace WirelExCofnigLoader {
                         DeviceDescription deviceDescription;
                         if (type == 0)
                         {
-                            deviceDescription = devicesCollection.GetErrorDeviceDescription(0, (int)subType);
+                            deviceDescription = devicesCollection.GetErrorDeviceDescription(0, subType);
                         }
                         else
                         {
-                            deviceDescription = devicesCollection.GetDeviceDescription((int)type, (int)subType);
+                            deviceDescription = devicesCollection.GetDeviceDescription(type, subType);
                         }
                         // Names sit in 32-byte slots, 64 per expander. Slot 0 of each expander's
                         // 2048-byte block holds the expander name that GetExpanders reads, and
                         // sensors use slots 1 and up.
                         int nameOffset = (expSensBase + sensNum) * 32;
                         string name = CharToString((sbyte*)(nameOffset + propsInMem + 41190));
-                        BaseStreletcInfo info = (BaseStreletcInfo)(object)DevFactory.Instance.GetCustomInfoByTypeSubType(type, subType, false);
-                        ((BaseCustomInfo)info).Name = name;
+                        BaseStreletcInfo info = (BaseStreletcInfo)DevFactory.Instance.GetCustomInfoByTypeSubType(type, subType, false);
+                        info.Name = name;
                         info.Id = (byte)sensNum;
                         info.Number = sensNum;
                         info.ExpNum = index;
@@ -729,8 +729,8 @@ namespace WirelExCofnigLoader {
                         // Byte 0 packs the type into the low 5 bits and the sub-type into the top
                         // 3. The sub-type is cut to a byte after the shift, so only its low 3 bits
                         // survive; for example type 3 with sub-type 2 gives 3 | 64 = 67.
-                        byte[] array = new byte[4] { ((DeviceCustomInfo)info).Type, 0, 0, 0 };
-                        uint shiftedSubType = (uint)((DeviceCustomInfo)info).SubType << 5;
+                        byte[] array = new byte[4] { info.Type, 0, 0, 0 };
+                        uint shiftedSubType = (uint)info.SubType << 5;
                         array[0] = (byte)((uint)array[0] | (uint)(byte)shiftedSubType);
                         // Byte 1 gets the partition bits 14..17 in bits 0..3, bits 18..19 shifted
                         // down by 13 into bits 5..6, and bit 20 into bit 7.
@@ -769,7 +769,7 @@ namespace WirelExCofnigLoader {
                             while (m < 32);
                             info.AdditionalStreletcParams = array3;
                         }
-                        list.Add((BaseCustomInfo)(object)info);
+                        list.Add(info);
                     }
                     sensNum++;
                     sensOffset += 16;
