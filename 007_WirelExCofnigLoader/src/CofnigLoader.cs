@@ -305,18 +305,18 @@ namespace WirelExCofnigLoader {
                 while (*ptr != 0);
             }
             int length = (int)(ptr - pString);
-            byte[] array = new byte[length];
+            byte[] bytes = new byte[length];
             int i = 0;
             if (0 < length)
             {
                 do
                 {
-                    array[i] = (byte)(*(i + pString));
+                    bytes[i] = (byte)(*(i + pString));
                     i++;
                 }
                 while (i < length);
             }
-            return Encoding.GetEncoding(1251).GetString(array);
+            return Encoding.GetEncoding(1251).GetString(bytes);
         }
 
         private void AddField(XmlTextWriter writer, string name, string value)
@@ -729,45 +729,45 @@ namespace WirelExCofnigLoader {
                         // Byte 0 packs the type into the low 5 bits and the sub-type into the top
                         // 3. The sub-type is cut to a byte after the shift, so only its low 3 bits
                         // survive; for example type 3 with sub-type 2 gives 3 | 64 = 67.
-                        byte[] array = new byte[4] { info.Type, 0, 0, 0 };
+                        byte[] rropParams = new byte[4] { info.Type, 0, 0, 0 };
                         uint shiftedSubType = (uint)info.SubType << 5;
-                        array[0] = (byte)((uint)array[0] | (uint)(byte)shiftedSubType);
+                        rropParams[0] = (byte)(rropParams[0] | (byte)shiftedSubType);
                         // Byte 1 gets the partition bits 14..17 in bits 0..3, bits 18..19 shifted
                         // down by 13 into bits 5..6, and bit 20 into bit 7.
-                        array[1] = (byte)(*(int*)(propsInMem + sensOffset + expOffset) >>> 14 & 0xF);
-                        array[1] = (byte)((*(int*)(propsInMem + sensOffset + expOffset) >>> 13 & 0x60) | array[1]);
-                        array[1] = (byte)((*(int*)(propsInMem + sensOffset + expOffset) >>> 13 & 0x80) | array[1]);
+                        rropParams[1] = (byte)(*(int*)(propsInMem + sensOffset + expOffset) >>> 14 & 0xF);
+                        rropParams[1] = (byte)((*(int*)(propsInMem + sensOffset + expOffset) >>> 13 & 0x60) | rropParams[1]);
+                        rropParams[1] = (byte)((*(int*)(propsInMem + sensOffset + expOffset) >>> 13 & 0x80) | rropParams[1]);
                         // Here sensOffset - 96 equals 16 * sensNum, so these reads address a
                         // second 16-byte-per-sensor area. The offsets +100, +104 and +108 fall
                         // inside that sensor's entry.
-                        array[2] = *(expOffset + (propsInMem + (sensOffset - 96)) + 100);
-                        array[3] = (byte)(*(int*)(expOffset + (propsInMem + (sensOffset - 96)) + 104));
-                        info.RropParams = array;
-                        byte[] array2 = new byte[3];
+                        rropParams[2] = *(expOffset + (propsInMem + (sensOffset - 96)) + 100);
+                        rropParams[3] = (byte)(*(int*)(expOffset + (propsInMem + (sensOffset - 96)) + 104));
+                        info.RropParams = rropParams;
+                        byte[] sensorParams = new byte[3];
                         int k = 0;
                         do
                         {
-                            array2[k] = *((expOffset + (propsInMem + (sensOffset - 96))) + k + 108);
+                            sensorParams[k] = *((expOffset + (propsInMem + (sensOffset - 96))) + k + 108);
                             k++;
                         }
                         while (k < 3);
-                        info.SensorParams = array2;
+                        info.SensorParams = sensorParams;
                         if (info.IsContainsAdditionalParams())
                         {
                             // The low 5 bits choose one of 32 parameter blocks of 32 bytes each,
                             // starting at byte 1528 of the expander block. Index 3, for example,
                             // reads bytes 1624..1655 of that block.
                             int paramsIndex = *(int*)(expOffset + (propsInMem + (sensOffset - 96)) + 104) & 0x1F;
-                            byte[] array3 = new byte[32];
+                            byte[] additionalParams = new byte[32];
                             int m = 0;
                             int paramsOffset = paramsIndex * 32;
                             do
                             {
-                                array3[m] = *(m + (expOffset + (propsInMem + paramsOffset)) + 1528);
+                                additionalParams[m] = *(m + (expOffset + (propsInMem + paramsOffset)) + 1528);
                                 m++;
                             }
                             while (m < 32);
-                            info.AdditionalStreletcParams = array3;
+                            info.AdditionalStreletcParams = additionalParams;
                         }
                         list.Add(info);
                     }
