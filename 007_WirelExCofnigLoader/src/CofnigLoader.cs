@@ -429,15 +429,13 @@ namespace WirelExCofnigLoader {
                     // The attribute is spelled "addres", and an importer must match that spelling
                     // exactly.
                     addressAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "addres", "");
-                    byte id = expander.Id;
-                    addressAttribute.Value = id.ToString();
+                    addressAttribute.Value = expander.Id.ToString();
                     expanderItem.Attributes.SetNamedItem(addressAttribute);
                     keyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "key", "");
                     keyAttribute.Value = expander.Key;
                     expanderItem.Attributes.SetNamedItem(keyAttribute);
                     XmlNode idAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "id", "");
-                    Guid guid = Guid.NewGuid();
-                    idAttribute.Value = guid.ToString();
+                    idAttribute.Value = Guid.NewGuid().ToString();
                     expanderItem.Attributes.SetNamedItem(idAttribute);
                     XmlNode imageKeyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "imageKey", "");
                     deviceDescription = devicesCollection.GetDeviceDescription(expander.Type, expander.SubType);
@@ -466,15 +464,13 @@ namespace WirelExCofnigLoader {
                                 sensorNameAttribute.Value = sensor.Name;
                                 sensorItem.Attributes.SetNamedItem(sensorNameAttribute);
                                 sensorAddressAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "addres", "");
-                                id = sensor.Id;
-                                sensorAddressAttribute.Value = id.ToString();
+                                sensorAddressAttribute.Value = sensor.Id.ToString();
                                 sensorItem.Attributes.SetNamedItem(sensorAddressAttribute);
                                 sensorKeyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "key", "");
                                 sensorKeyAttribute.Value = sensor.Key;
                                 sensorItem.Attributes.SetNamedItem(sensorKeyAttribute);
                                 XmlNode sensorIdAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "id", "");
-                                Guid sensorGuid = Guid.NewGuid();
-                                sensorIdAttribute.Value = sensorGuid.ToString();
+                                sensorIdAttribute.Value = Guid.NewGuid().ToString();
                                 sensorItem.Attributes.SetNamedItem(sensorIdAttribute);
                                 sensorImageKeyAttribute = xmlDocument.CreateNode(XmlNodeType.Attribute, "imageKey", "");
                                 // Sensors of type 0 take their icon from the error description
@@ -678,10 +674,9 @@ namespace WirelExCofnigLoader {
         public unsafe List<BaseCustomInfo> GetSensors(int index)
         {
             List<BaseCustomInfo> list = new List<BaseCustomInfo>();
-            int sensorCount = 64;
             // Expander 0 is scanned for sensors 1..63 and every other expander for sensors 1..47.
             // Sensor number 0 is never read.
-            sensorCount = ((index <= 0) ? sensorCount : 48);
+            int sensorCount = (index <= 0) ? 64 : 48;
             int sensNum = 1;
             if (1 < sensorCount)
             {
