@@ -121,9 +121,7 @@ namespace SignalRWindowsService.Hubs
                     continue;
                 }
 
-                var temp = new DeviceInfo { Info = baseInfo.Info, State = baseInfo.State };
-
-                allGeoDeviceGuids.Add(temp);
+                allGeoDeviceGuids.Add(new DeviceInfo { Info = baseInfo.Info, State = baseInfo.State });
             }
 
             // Фильтруем по объектам, доступным пользователю
@@ -181,9 +179,7 @@ namespace SignalRWindowsService.Hubs
                     continue;
                 }
 
-                var temp = new DeviceInfo { Info = baseInfo.Info, State = baseInfo.State };
-
-                allGeoDeviceGuids.Add(temp);
+                allGeoDeviceGuids.Add(new DeviceInfo { Info = baseInfo.Info, State = baseInfo.State });
             }
 
             // Фильтруем выбранный по объектам, доступным пользователю
@@ -298,8 +294,7 @@ namespace SignalRWindowsService.Hubs
             var system = (Dc.GetSystemTreeNodes()?.FirstOrDefault());
             if (system != null)
             {
-                IEnumerable<GlobalPartitionGroupTreeNode> f = Dc.GetGlobalPartitionGroups(system.Guid);
-                groups.AddRange(f);
+                groups.AddRange(Dc.GetGlobalPartitionGroups(system.Guid));
             }
             var objectInfoItems = Common.Utilities.CreateLogicalObjectInfos(groups);
 
