@@ -533,11 +533,11 @@ namespace SignalRWindowsService.Hubs
             EventInfosPack eventsPack = new EventInfosPack { Events = new List<EventInfo>(), EventsCount = 0 };
 
             // Контроль DDoS - проверка интервала между запросами
-            TimeSpan remainetTimeoutMs = SignalRWindowsService.Common.CommonStorage.GetLastRequestTime(connectionId) + TimeSpan.FromSeconds(minEventsRequestDelaySec) - DateTime.Now;
-            if(remainetTimeoutMs > TimeSpan.Zero)
+            TimeSpan remainingTimeout = SignalRWindowsService.Common.CommonStorage.GetLastRequestTime(connectionId) + TimeSpan.FromSeconds(minEventsRequestDelaySec) - DateTime.Now;
+            if(remainingTimeout > TimeSpan.Zero)
             {
                 eventsPack.ErrorCode = GetEventsErrorCodes.DdosProtection;
-                eventsPack.ErrorDescription = string.Format("DDoS protection. Ask again in {0:F1} sec.", remainetTimeoutMs.TotalSeconds);
+                eventsPack.ErrorDescription = string.Format("DDoS protection. Ask again in {0:F1} sec.", remainingTimeout.TotalSeconds);
                 return eventsPack;
             }
 
@@ -585,17 +585,17 @@ namespace SignalRWindowsService.Hubs
             EventInfosPack eventsPack = new EventInfosPack { Events = new List<EventInfo>(), EventsCount = 0 };
 
             // Контроль DDoS - проверка интервала между запросами
-            TimeSpan remainetTimeoutMs = SignalRWindowsService.Common.CommonStorage.GetLastRequestTime(connectionId) + TimeSpan.FromSeconds(minEventsRequestDelaySec) - DateTime.Now;
-            if (remainetTimeoutMs > TimeSpan.Zero)
+            TimeSpan remainingTimeout = SignalRWindowsService.Common.CommonStorage.GetLastRequestTime(connectionId) + TimeSpan.FromSeconds(minEventsRequestDelaySec) - DateTime.Now;
+            if (remainingTimeout > TimeSpan.Zero)
             {
                 eventsPack.ErrorCode = GetEventsErrorCodes.DdosProtection;
-                eventsPack.ErrorDescription = string.Format("DDoS protection. Ask again in {0:F1} sec.", remainetTimeoutMs.TotalSeconds);
+                eventsPack.ErrorDescription = string.Format("DDoS protection. Ask again in {0:F1} sec.", remainingTimeout.TotalSeconds);
                 return eventsPack;
             }
 
             if (IsCallerConnectionAllowed(connectionId))
             {
-                var dataController = Engine.ApplicationManager.Instance.GetEventsLoader();
+                var eventsLoader = Engine.ApplicationManager.Instance.GetEventsLoader();
                 // Фильтруем по объектам, доступным пользователю
                 List<Guid> allowedGuids = SignalRWindowsService.Common.CommonStorage.GetAllowedObjectGuidsList(connectionId);
 
@@ -608,7 +608,7 @@ namespace SignalRWindowsService.Hubs
                     from = minDateTimeDefault;
                 
                 // Необходимо в функцию передавать список int[] nodeIndexs - ID в БД
-                var events = dataController.GetEvents(from, nodeIndexs: nodeIndexs).
+                var events = eventsLoader.GetEvents(from, nodeIndexs: nodeIndexs).
                     Select(EventPanel.EventsPanel.EventInfoBy).
                     Where(info => (info != null))
                     .ToList();
@@ -653,23 +653,23 @@ namespace SignalRWindowsService.Hubs
             EventInfosPack eventsPack = new EventInfosPack { Events = new List<EventInfo>(), EventsCount = 0 };
 
             // Контроль DDoS - проверка интервала между запросами
-            TimeSpan remainetTimeoutMs = SignalRWindowsService.Common.CommonStorage.GetLastRequestTime(connectionId) + TimeSpan.FromSeconds(minEventsRequestDelaySec) - DateTime.Now;
-            if (remainetTimeoutMs > TimeSpan.Zero)
+            TimeSpan remainingTimeout = SignalRWindowsService.Common.CommonStorage.GetLastRequestTime(connectionId) + TimeSpan.FromSeconds(minEventsRequestDelaySec) - DateTime.Now;
+            if (remainingTimeout > TimeSpan.Zero)
             {
                 eventsPack.ErrorCode = GetEventsErrorCodes.DdosProtection;
-                eventsPack.ErrorDescription = string.Format("DDoS protection. Ask again in {0:F1} sec.", remainetTimeoutMs.TotalSeconds);
+                eventsPack.ErrorDescription = string.Format("DDoS protection. Ask again in {0:F1} sec.", remainingTimeout.TotalSeconds);
                 return eventsPack;
             }
 
             if (IsCallerConnectionAllowed(connectionId))
             {
-                var dataController = Engine.ApplicationManager.Instance.GetEventsLoader();
+                var eventsLoader = Engine.ApplicationManager.Instance.GetEventsLoader();
                 // Фильтруем по объектам, доступным пользователю
                 List<Guid> allowedGuids = SignalRWindowsService.Common.CommonStorage.GetAllowedObjectGuidsList(connectionId);
 
                 int[] nodeIndexs = Dc.GetNodes(this, allowedGuids).Select(node => node.DatabaseID).ToArray();
 
-                long lastEventIdx = dataController.GetLastEventIndex(new List<Guid>());
+                long lastEventIdx = eventsLoader.GetLastEventIndex(new List<Guid>());
 
                 if (lastEventIdx < 0)
                 {
@@ -696,7 +696,7 @@ namespace SignalRWindowsService.Hubs
                 }
 
                 // Необходимо в функцию передавать список int[] nodeIndexs - ID в БД
-                var events = dataController.GetEvents(limit: maxEventsRequest + 500, index: eventIndex, nodeIndexs: nodeIndexs).
+                var events = eventsLoader.GetEvents(limit: maxEventsRequest + 500, index: eventIndex, nodeIndexs: nodeIndexs).
                     Select(EventPanel.EventsPanel.EventInfoBy).
                     Where(info => (info != null))
                     .ToList();
@@ -731,10 +731,10 @@ namespace SignalRWindowsService.Hubs
         {
             if (IsCallerConnectionAllowed(connectionId))
             {
-                var dataController = Engine.ApplicationManager.Instance.GetEventsLoader();
+                var eventsLoader = Engine.ApplicationManager.Instance.GetEventsLoader();
                 // Фильтруем по объектам, доступным пользователю
                 List<Guid> allowedGuids = SignalRWindowsService.Common.CommonStorage.GetAllowedObjectGuidsList(connectionId);
-                return dataController.GetLastEventIndex(allowedGuids);
+                return eventsLoader.GetLastEventIndex(allowedGuids);
             }
 
             return -1;
