@@ -70,7 +70,7 @@ namespace SignalRWindowsService.Hubs
 
             if (listAllowedComection.Contains(connectionId))
             {
-                var newTask = Task.Factory.StartNew(() => Clients.Client(connectionId).getCurrentServerTime(DateTime.UtcNow.ToString()));
+                Task.Factory.StartNew(() => Clients.Client(connectionId).getCurrentServerTime(DateTime.UtcNow.ToString()));
                 return DateTime.UtcNow.ToString();
                 
             }
@@ -94,7 +94,7 @@ namespace SignalRWindowsService.Hubs
             {
                 var allAnalogValuesModels = Utilities.ConvertAnalogValuesDataToAnalogValuesBaseModel(AnalogValuesEngine.LoadStates(null));
                 var allowedAnalogValuesModels = allAnalogValuesModels.FindAll(av => CommonStorage.IsObjectAloowed(connectionId, av.AvInfo));
-                var newTask = Task.Factory.StartNew(() => Clients.Client(connectionId).getIntialAnalogValueModels(allowedAnalogValuesModels));
+                Task.Factory.StartNew(() => Clients.Client(connectionId).getIntialAnalogValueModels(allowedAnalogValuesModels));
                 return allowedAnalogValuesModels;
 
             }

@@ -125,7 +125,7 @@ namespace SignalRWindowsService.Hubs
 
                 SaveCustomCredintals(connectionId, webUserInfo);
             }
-            var newTask = Task.Factory.StartNew(() => Clients.Client(connectionId).getAccessInfo(result));
+            Task.Factory.StartNew(() => Clients.Client(connectionId).getAccessInfo(result));
 
             CommonEngine.Instance?.Start(1000);
 
@@ -140,7 +140,7 @@ namespace SignalRWindowsService.Hubs
         {
             connectionId = Context.ConnectionId;
             CommonStorage.ClearConection(connectionId);
-            var newTask = Task.Factory.StartNew(() => Clients.Client(connectionId).getLogoutResult(true));
+            Task.Factory.StartNew(() => Clients.Client(connectionId).getLogoutResult(true));
 
             return true.ToString();
         }
