@@ -81,17 +81,17 @@ namespace SignalRWindowsService.Hubs
             IWebHwUserInfo webUserInfo = null;
             try
             {
-                var e = Dc.GetWebHwUser(login);
-                if (e != null)
+                var hwUser = Dc.GetWebHwUser(login);
+                if (hwUser != null)
                 {
-                    webUserInfo = e as IWebHwUserInfo;
+                    webUserInfo = hwUser as IWebHwUserInfo;
                     if (webUserInfo != null && webUserInfo.WebPassword == hashedPassword)
                     {
-                        responsedUserLogin = e.Login;
+                        responsedUserLogin = hwUser.Login;
                         responsedUserRole = AdminRole;
                         isAuthenticated = true;
 
-                        CommonStorage.SetConnectedUser(connectionId, e.OwnerGUID);
+                        CommonStorage.SetConnectedUser(connectionId, hwUser.OwnerGUID);
                     }
                 }
 
