@@ -66,9 +66,9 @@ namespace SignalRWindowsService.Hubs
         public string GetServerTime(string connectionId)
         {
             connectionId = Context.ConnectionId;
-            var listAllowedComection = CommonStorage.GetConIdAllowedEventsListKeys();
+            var allowedConnectionIds = CommonStorage.GetConIdAllowedEventsListKeys();
 
-            if (listAllowedComection.Contains(connectionId))
+            if (allowedConnectionIds.Contains(connectionId))
             {
                 Task.Factory.StartNew(() => Clients.Client(connectionId).getCurrentServerTime(DateTime.UtcNow.ToString()));
                 return DateTime.UtcNow.ToString();
@@ -88,9 +88,9 @@ namespace SignalRWindowsService.Hubs
         public List<AnalogValuesObject> GetIntialAnalogValues(string connectionId)
         {
             connectionId = Context.ConnectionId;
-            var listAllowedComection = CommonStorage.GetConIdAllowedEventsListKeys();
+            var allowedConnectionIds = CommonStorage.GetConIdAllowedEventsListKeys();
 
-            if (listAllowedComection.Contains(connectionId))
+            if (allowedConnectionIds.Contains(connectionId))
             {
                 var allAnalogValuesModels = Utilities.ConvertAnalogValuesDataToAnalogValuesBaseModel(AnalogValuesEngine.LoadStates(null));
                 var allowedAnalogValuesModels = allAnalogValuesModels.FindAll(av => CommonStorage.IsObjectAloowed(connectionId, av.AvInfo));
