@@ -55,7 +55,7 @@ namespace SignalRWindowsService.LoggerCommon
             if (node != null)
                 m_pLVW.ScrollTo(node);
         }
-        protected override void Append(LoggingEvent LoggingEvent)
+        protected override void Append(LoggingEvent loggingEvent)
         {
 
             if (m_pLVW != null)
@@ -63,11 +63,11 @@ namespace SignalRWindowsService.LoggerCommon
 
                 if (m_pLVW.InvokeRequired)
                 {
-                    m_pLVW.BeginInvoke(new UpdateControlDelegate(UpdateControl), new object[] { LoggingEvent });
+                    m_pLVW.BeginInvoke(new UpdateControlDelegate(UpdateControl), new object[] { loggingEvent });
                     return;
                 }
 
-                UpdateControl(LoggingEvent);
+                UpdateControl(loggingEvent);
 
             }
 
