@@ -510,15 +510,15 @@ namespace SignalRWindowsService.HubProxies
                     new AddUserGroupParams("Группа системных пользователей",
                     systemGuid,
                     Utilities.ConvertSysUserGroupInfo(userGroupInfo)));
-                var addUserResult = addCommand.GetResult() as AddCommandResult;
-                if (addUserResult != null)
+                var addGroupResult = addCommand.GetResult() as AddCommandResult;
+                if (addGroupResult != null)
                 {
-                    if (addUserResult.GetState() == CommandResultState.Success)
+                    if (addGroupResult.GetState() == CommandResultState.Success)
                     {
                         resultValue.Result = CommandResultEnum.Success;
                     }
 
-                    resultValue.AddedNodes = addUserResult.GetAddedNodes()
+                    resultValue.AddedNodes = addGroupResult.GetAddedNodes()
                         .Select(item => new ApiAddCommandResultItem
                         {
                             NodeGuid = item.NodeGuid,
@@ -802,15 +802,15 @@ namespace SignalRWindowsService.HubProxies
                     new AddUserGroupParams("Группа пользователей",
                     segmentGuid,
                     Utilities.ConvertUserGroupInfo(userGroupInfo)));
-                var addUserResult = addCommand.GetResult() as AddCommandResult;
-                if (addUserResult != null)
+                var addGroupResult = addCommand.GetResult() as AddCommandResult;
+                if (addGroupResult != null)
                 {
-                    if (addUserResult.GetState() == CommandResultState.Success)
+                    if (addGroupResult.GetState() == CommandResultState.Success)
                     {
                         resultValue.Result = CommandResultEnum.Success;
                     }
 
-                    resultValue.AddedNodes = addUserResult.GetAddedNodes()
+                    resultValue.AddedNodes = addGroupResult.GetAddedNodes()
                         .Select(item => new ApiAddCommandResultItem
                         {
                             NodeGuid = item.NodeGuid,
