@@ -44,7 +44,7 @@ namespace SignalRWindowsService.HubProxies
         private CallInhibitor<Action<Guid>> applayInhibitor;
         private CallInhibitor<Action<Action<bool>>> saveInhibitor;
 
-        private volatile bool dispoed;
+        private volatile bool disposed;
 
         private ConfiguratorHubProxy()
         {
@@ -1072,13 +1072,13 @@ namespace SignalRWindowsService.HubProxies
 
         private void Dispose(bool disposing)
         {
-            if (disposing && !dispoed)
+            if (disposing && !disposed)
             {
                 saveMre.SafeDispose();
                 applayInhibitor.SafeDispose();
                 saveInhibitor.SafeDispose();
             }
-            dispoed = true;
+            disposed = true;
         }
 
         public void Dispose()
