@@ -967,7 +967,7 @@ namespace SignalRWindowsService.HubProxies
                         .GetSystemTreeNodes()
                         .Select(system => new PairGuids(system.Guid, Guid.Empty))
                         .ToList();
-                    var cmpRes = ApplicationManager.Instance.GetProgrammer().Run(applySystemCommandGuid, pairList,
+                    var applyResult = ApplicationManager.Instance.GetProgrammer().Run(applySystemCommandGuid, pairList,
                         new EnumParams<BoolParams>((new[]
                         {
                             new BoolParams(true),
@@ -980,7 +980,7 @@ namespace SignalRWindowsService.HubProxies
                         {
                             CommandGuid = applySystemCommandGuid,
                             CommandToken = commandToken,
-                            Result = cmpRes ? CommandResultEnum.Success : CommandResultEnum.Error
+                            Result = applyResult ? CommandResultEnum.Success : CommandResultEnum.Error
                         }
                     });
                 }
